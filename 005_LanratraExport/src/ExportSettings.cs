@@ -10,7 +10,7 @@ namespace Lanratra.Export
     public class ExportSettings : IExportSettings
     {
         /// <summary>
-        /// Fails fast on an empty sequence list, a null or empty file name, or ExportFormat.None. A
+        /// Fails fast on an empty sequence list, a null or empty file name, or ExportFormat.NONE. A
         /// null list throws from Any() rather than ArgumentException.
         /// </summary>
         public ExportSettings(string exportFilename, ExportFormat exportFormat, List<IExportSequence> exportSequences)
@@ -22,10 +22,10 @@ namespace Lanratra.Export
 
             ExportSequences = exportSequences;
             // This runs before the format check, so a bad name is reported even when the format is
-            // also None.
+            // also NONE.
             SetExportFileName(exportFilename);
 
-            if (exportFormat == ExportFormat.None)
+            if (exportFormat == ExportFormat.NONE)
             {
                 throw new ArgumentException("Export format is not set appropriately!");
             }

@@ -8,6 +8,10 @@ namespace Lanratra.Analytics.Contract.Enums
         FULL_FRAME,
         TRIPWIRE,
         AREA_OF_INTEREST,
-        OTHER
+        OTHER,
+        InArea,
+        EntersArea,
+        LeavesArea,
+        PassesArea
     }
 }
