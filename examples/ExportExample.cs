@@ -39,7 +39,7 @@ namespace Examples
 
 			var summary = new ExportSummary(ExportStatus.Success) { TotalDuration = 1000, TotalPosition = 250, Runtime = TimeSpan.FromSeconds(3) };
 			Console.WriteLine($"Status {summary.Status}, {summary.GetPercent()} %");
-			Console.WriteLine(summary);
+			Console.WriteLine(summary.ToString().TrimEnd());
 
 			try
 			{
