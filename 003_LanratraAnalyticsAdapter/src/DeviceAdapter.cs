@@ -190,6 +190,13 @@ namespace Lanratra.Analytics.Adapter
         /// </summary>
         public override IEnumerable<Contract.DataClasses.Rule> GetRules() => _channel.Rules.ConvertAll(RuleConverter.Convert);
 
+        public override Contract.DataClasses.LprLane CreateLprLane(string id, string name, System.Windows.Rect area, bool enabled)
+        {
+            Contract.DataClasses.LprLane lane = new Contract.DataClasses.LprLane(id, name, area, enabled);
+            LprLanes.Add(lane);
+            return lane;
+        }
+
         /// <summary>
         /// Übergibt ein Bild an den Plugin
         /// </summary>
@@ -434,6 +441,13 @@ namespace Lanratra.Analytics.Adapter
         /// Gibt alle Regeln des Kanals zurück
         /// </summary>
         public override IEnumerable<Contract.DataClasses.Rule> GetRules() => _channel.Rules.ConvertAll(RuleConverter.Convert);
+
+        public override Contract.DataClasses.LprLane CreateLprLane(string id, string name, System.Windows.Rect area, bool enabled)
+        {
+            Contract.DataClasses.LprLane lane = new Contract.DataClasses.LprLane(id, name, area, enabled);
+            LprLanes.Add(lane);
+            return lane;
+        }
 
         public override System.Net.IPEndPoint CameraEndpoint
         {
