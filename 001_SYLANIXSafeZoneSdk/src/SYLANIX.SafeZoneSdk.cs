@@ -454,9 +454,9 @@ namespace SYLANIX.SafeZoneSdk
         return false;
       }
 
-      // The character at index 10 is replaced with 'A'. That character falls in the salt region,
-      // so the HMAC check should reject it. The test fails if that character was already 'A'.
-      var aesEmptyMessage2 = DecryptWithAuthentication(briefAESMessage.Substring(0, 10) + "A" + briefAESMessage.Substring(11), "My super strong password to use");
+      // The character at index 10 is replaced with 'A' ('B' if it was 'A'). That character falls in
+      // the salt region, so the HMAC check should reject it.
+      var aesEmptyMessage2 = DecryptWithAuthentication(briefAESMessage.Substring(0, 10) + (briefAESMessage[10] == 'A' ? "B" : "A") + briefAESMessage.Substring(11), "My super strong password to use");
       if (!String.IsNullOrEmpty(aesEmptyMessage2))
       {
         Console.WriteLine("DecryptWithAuthentication() with right password and altered message returned unexpected value");
