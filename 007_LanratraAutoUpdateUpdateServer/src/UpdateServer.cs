@@ -143,8 +143,12 @@ namespace Lanratra.AutoUpdate.UpdateServer
 		{
 			var serviceMetadataBehavior = new ServiceMetadataBehavior {
 				HttpGetEnabled	= false,
-				HttpsGetEnabled	= true
+				HttpsGetEnabled	= true,
+				// Mono listens on 0.0.0.0 for pages without the endpoints' binding, which clashes with the administration host's 127.0.0.1 (HostNameComparisonMode.Exact).
+				HttpsGetBinding	= host.Description.Endpoints.First().Binding
 			};
+
+			host.Description.Behaviors.Find<ServiceDebugBehavior>().HttpsHelpPageEnabled = false;
 
 			host.Description.Behaviors.Add(serviceMetadataBehavior);
 		}

@@ -35,7 +35,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Environment
 
             // The certificate is looked up next to the application base directory, not in the
             // configuration directory.
-            var assemblyDir = new FileInfo(AppContext.BaseDirectory);
+            var assemblyDir = new FileInfo(Path.Combine(AppContext.BaseDirectory, CERTIFICATE_FILE));
             if (assemblyDir.DirectoryName == null)
             {
                 throw new Exception("AppContext.BaseDirectory is null!");

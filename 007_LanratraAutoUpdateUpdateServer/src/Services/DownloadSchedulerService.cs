@@ -484,7 +484,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
             {
 #pragma warning disable S3358
 #pragma warning disable S1604
-                string restartFileFullPath = FileUtils.CombinePath(_fileSystem.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase.Substring(8)), RESTART_FILE);
+                string restartFileFullPath = FileUtils.CombinePath(_fileSystem.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), RESTART_FILE);
 #pragma warning restore S1604
 #pragma warning restore S3358
                 if (_fileSystem.File.Exists(restartFileFullPath))

@@ -66,7 +66,10 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
             // Conflict.
             if (!_sessionHelper.IsDownloadSlotAvailable())
             {
-                throw new WebFaultException<string>("Too many parallel downloads!", HttpStatusCode.Conflict);
+                // Mono's System.ServiceModel.Web has no WebFaultException<T>, so the 409 is set on the response itself.
+                WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.Conflict;
+                WebOperationContext.Current.OutgoingResponse.StatusDescription = "Too many parallel downloads!";
+                return Stream.Null;
             }
 
             // The slot stays reserved until the client calls FinishedFile; this method never
@@ -96,7 +99,10 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
 
             if (!_sessionHelper.IsDownloadSlotAvailable())
             {
-                throw new WebFaultException<string>("Too many parallel downloads!", HttpStatusCode.Conflict);
+                // Mono's System.ServiceModel.Web has no WebFaultException<T>, so the 409 is set on the response itself.
+                WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.Conflict;
+                WebOperationContext.Current.OutgoingResponse.StatusDescription = "Too many parallel downloads!";
+                return Stream.Null;
             }
 
             // Released only through FinishedFile.
