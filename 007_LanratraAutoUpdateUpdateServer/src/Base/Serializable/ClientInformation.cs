@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lanratra.AutoUpdate.Base.Enums;
+using Lanratra.AutoUpdate.Base.Extensions;
 
 namespace Lanratra.AutoUpdate.Base.Serializable
 {
@@ -11,7 +12,10 @@ namespace Lanratra.AutoUpdate.Base.Serializable
     public class ClientInformation
     {
         public string IPAdress { get; set; }
-        public DateTime LastSeen { get; set; }
+        // Answered trimmed: Mono's JSON serializer throws on DateTime.MinValue/MaxValue outside UTC.
+        private DateTime _lastSeen;
+
+        public DateTime LastSeen { get => _lastSeen.TrimMinMax(); set => _lastSeen = value; }
         public CurrentClientState CurrentStateOfClient { get; set; }
         public DateTime? ServiceContract { get; set; }
         public List<BundleInformation> InstalledBundles { get; set; } = new List<BundleInformation>();

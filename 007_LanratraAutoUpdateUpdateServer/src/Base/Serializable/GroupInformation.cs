@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Lanratra.AutoUpdate.Base.Extensions;
 
 namespace Lanratra.AutoUpdate.Base.Serializable
 {
@@ -12,9 +13,12 @@ namespace Lanratra.AutoUpdate.Base.Serializable
         public string GroupName { get; set; }
         public List<ClientInformation> ClientInformations { get; set; } = new List<ClientInformation>();
         public bool Restart { get; set; }
-        public DateTime PatchTime { get; set; }
-        public DateTime UpdateTime { get; set; }
-        public DateTime DownloadTime { get; set; }
+        // Answered trimmed: Mono's JSON serializer throws on DateTime.MinValue/MaxValue outside UTC.
+        private DateTime _patchTime, _updateTime, _downloadTime;
+
+        public DateTime PatchTime { get => _patchTime.TrimMinMax(); set => _patchTime = value; }
+        public DateTime UpdateTime { get => _updateTime.TrimMinMax(); set => _updateTime = value; }
+        public DateTime DownloadTime { get => _downloadTime.TrimMinMax(); set => _downloadTime = value; }
         public int UpdateAndPatchDelayMinutes { get; set; }
         public bool NoDownload { get; set; }
         public bool NoUpdateOrPatch { get; set; }

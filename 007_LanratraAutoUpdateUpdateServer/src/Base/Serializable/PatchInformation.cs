@@ -1,5 +1,6 @@
 using System;
 using Lanratra.AutoUpdate.Base.Enums;
+using Lanratra.AutoUpdate.Base.Extensions;
 
 namespace Lanratra.AutoUpdate.Base.Serializable
 {
@@ -11,8 +12,11 @@ namespace Lanratra.AutoUpdate.Base.Serializable
         public Bundle Bundle { get; set; }
         public string[] Md5sum { get; set; } = new string[0];
         public string Path { get; set; }
-        public DateTime PatchDateTime { get; set; }
-        public DateTime DownloadDateTime { get; set; }
+        // Answered trimmed: Mono's JSON serializer throws on DateTime.MinValue/MaxValue outside UTC.
+        private DateTime _patchDateTime, _downloadDateTime;
+
+        public DateTime PatchDateTime { get => _patchDateTime.TrimMinMax(); set => _patchDateTime = value; }
+        public DateTime DownloadDateTime { get => _downloadDateTime.TrimMinMax(); set => _downloadDateTime = value; }
         public bool NoDownload { get; set; }
         public bool NoPatchOrUpdate { get; set; }
         public bool ExplicitTriggered { get; set; }

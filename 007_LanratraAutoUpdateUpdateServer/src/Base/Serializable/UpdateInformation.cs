@@ -1,5 +1,6 @@
 using System;
 using Lanratra.AutoUpdate.Base.Enums;
+using Lanratra.AutoUpdate.Base.Extensions;
 
 namespace Lanratra.AutoUpdate.Base.Serializable
 {
@@ -14,8 +15,11 @@ namespace Lanratra.AutoUpdate.Base.Serializable
         public string[] Md5sum { get; set; } = new string[0];
         public string Path { get; set; }
         public string Version { get; set; }
-        public DateTime UpdateDateTime { get; set; }
-        public DateTime DownloadDateTime { get; set; }
+        // Answered trimmed: Mono's JSON serializer throws on DateTime.MinValue/MaxValue outside UTC.
+        private DateTime _updateDateTime, _downloadDateTime;
+
+        public DateTime UpdateDateTime { get => _updateDateTime.TrimMinMax(); set => _updateDateTime = value; }
+        public DateTime DownloadDateTime { get => _downloadDateTime.TrimMinMax(); set => _downloadDateTime = value; }
         public bool NoDownload { get; set; }
         public bool NoPatchOrUpdate { get; set; }
         public bool ExplicitTriggered { get; set; }
