@@ -34,7 +34,7 @@ namespace Lanratra.Tests
 		private const string CLIENT = "{\"IPAdress\":\"10.1.2.3\",\"InstalledBundles\":[{\"Bundle\":1,\"Version\":\"7.3.1\",\"ProductInformationList\":[{\"Product\":0,\"Version\":\"7.3.1\"},{\"Product\":1,\"Version\":\"7.3.1\"}]}]}";
 
 		[Fact]
-		public void StartedServerAnswersAClientAndTheAdministratorOverHttps()
+		public async Task StartedServerAnswersAClientAndTheAdministratorOverHttps()
 		{
 			var dir = Path.Combine(Path.GetTempPath(), "host-" + Guid.NewGuid().ToString("N"));
 			var port = FreePortPair();
@@ -53,11 +53,11 @@ namespace Lanratra.Tests
 				Directory.CreateDirectory(Path.Combine(dir, "config"));
 				if (!File.Exists(certificate))
 				{
-					Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -keyout {dir}/key.pem -out {dir}/cert.pem");
-					Run("openssl", $"pkcs12 -export -in {dir}/cert.pem -inkey {dir}/key.pem -out {certificate} -passout pass:<certificate-password> -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+					Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -keyout \"{dir}/key.pem\" -out \"{dir}/cert.pem\"");
+					Run("openssl", $"pkcs12 -export -in \"{dir}/cert.pem\" -inkey \"{dir}/key.pem\" -out \"{certificate}\" -passout pass:<certificate-password> -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
 				}
 				foreach (var p in new[] { port, port + 1 })
-					Run("httpcfg", $"-add -port {p} -p12 {certificate} -pwd <certificate-password>");
+					Run("httpcfg", $"-add -port {p} -p12 \"{certificate}\" -pwd <certificate-password>");
 				if (registered)
 				{
 					using (var key = Registry.LocalMachine.CreateSubKey(VMS_KEY))
@@ -77,7 +77,7 @@ namespace Lanratra.Tests
 					for (var i = 0; token == null && i < 120 && !run.IsCompleted; i++)
 					{
 						try { token = Call($"https://127.0.0.1:{port}/Auth/GetToken").Trim('"'); }
-						catch (WebException) { Thread.Sleep(500); }
+						catch (WebException) { await Task.Delay(500); }
 					}
 					Assert.NotNull(token);
 
@@ -86,7 +86,7 @@ namespace Lanratra.Tests
 					Assert.Equal("10.1.2.3", Read<ClientInformation[]>(Call($"https://127.0.0.1:{port + 1}/Admin/GetAllClients", token)).Single().IPAdress);
 
 					stop.Cancel();
-					Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+					Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
 					server.Dispose();
 				}
 				Assert.Contains("10.1.2.3", File.ReadAllText(Path.Combine(dir, "config", DataAccessManager.GROUPS_FILE)));
