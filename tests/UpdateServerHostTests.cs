@@ -53,8 +53,10 @@ namespace Lanratra.Tests
 				Directory.CreateDirectory(Path.Combine(dir, "config"));
 				if (!File.Exists(certificate))
 				{
-					Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -keyout \"{dir}/key.pem\" -out \"{dir}/cert.pem\"");
-					Run("openssl", $"pkcs12 -export -in \"{dir}/cert.pem\" -inkey \"{dir}/key.pem\" -out \"{certificate}\" -passout pass:<certificate-password> -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+					var repository = AppContext.BaseDirectory;
+					while (!Directory.Exists(Path.Combine(repository, "stubs", "UpdateServer")))
+						repository = Path.GetDirectoryName(repository.TrimEnd('/'));
+					Run("bash", $"\"{Path.Combine(repository, "stubs", "UpdateServer", "make-certificate.sh")}\" \"{certificate}\"");
 				}
 				foreach (var p in new[] { port, port + 1 })
 					Run("httpcfg", $"-add -port {p} -p12 \"{certificate}\" -pwd <certificate-password>");

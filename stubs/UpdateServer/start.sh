@@ -18,14 +18,10 @@ fi
 port=$(sed -n 's:.*<Port>\([0-9]*\)</Port>.*:\1:p' "$config" 2>/dev/null || true)
 port=${port:-8443}
 
-# The password is the one CertificateManager opens the file with; Mono reads only the legacy .p12 encryption.
+# The password is the one CertificateManager opens the file with.
 password='<certificate-password>'
 cert="$(dirname "$exe")/certificate.p12"
-if [ ! -f "$cert" ]; then
-	openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -addext subjectAltName=DNS:localhost,IP:127.0.0.1 \
-		-keyout /dev/stdout -out /dev/stdout 2>/dev/null \
-		| openssl pkcs12 -export -out "$cert" -passout "pass:$password" -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1
-fi
+[ -f "$cert" ] || bash "$(dirname "$0")/make-certificate.sh" "$cert"
 for p in "$port" $((port + 1)); do
 	httpcfg -del -port "$p" >/dev/null 2>&1 || true
 	httpcfg -add -port "$p" -p12 "$cert" -pwd "$password" >/dev/null
