@@ -49,24 +49,6 @@ namespace Lanratra.Tests
 				Directory.Delete(_dir, true);
 		}
 
-		private class TestEnvironment : IUpdateServerEnvironment
-		{
-			public TestEnvironment(string dir)
-			{
-				ConfigurationDirectory = InstallationDirectory = dir;
-				PatchDirectory = Path.Combine(dir, "Patches");
-				UpdateDirectory = Path.Combine(dir, "Updates");
-			}
-
-			public void InitDirectories() { }
-			public string CertificateFile => null;
-			public string ConfigurationDirectory { get; }
-			public string InstallationDirectory { get; }
-			public string UpdateServerVersion => "1.0.0";
-			public string PatchDirectory { get; }
-			public string UpdateDirectory { get; }
-		}
-
 		private void RegisterClient(DateTime? serviceContract) => _data.GroupListInformationDAO.GetGroup(new ClientInformation
 		{
 			IPAdress = "10.0.0.5",

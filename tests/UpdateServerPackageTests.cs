@@ -39,7 +39,7 @@ namespace Lanratra.Tests
 
 		public UpdateServerPackageTests()
 		{
-			_environment = new TestEnvironment(_dir);
+			_environment = new TestEnvironment(_dir, Path.Combine(_dir, "config"));
 			Directory.CreateDirectory(_environment.ConfigurationDirectory);
 			Directory.CreateDirectory(_environment.PatchDirectory);
 			Directory.CreateDirectory(_environment.UpdateDirectory);
@@ -66,25 +66,6 @@ namespace Lanratra.Tests
 				Registry.LocalMachine.DeleteSubKeyTree(VMS_KEY, false);
 			if (Directory.Exists(_dir))
 				Directory.Delete(_dir, true);
-		}
-
-		private class TestEnvironment : IUpdateServerEnvironment
-		{
-			public TestEnvironment(string dir)
-			{
-				InstallationDirectory = dir;
-				ConfigurationDirectory = Path.Combine(dir, "config");
-				PatchDirectory = Path.Combine(dir, "Patches");
-				UpdateDirectory = Path.Combine(dir, "Updates");
-			}
-
-			public void InitDirectories() { }
-			public string CertificateFile => null;
-			public string ConfigurationDirectory { get; }
-			public string InstallationDirectory { get; }
-			public string UpdateServerVersion => "1.0.0";
-			public string PatchDirectory { get; }
-			public string UpdateDirectory { get; }
 		}
 
 		private DataAccessManager NewData()
