@@ -88,12 +88,8 @@ namespace Lanratra.Tests
 		/// </summary>
 		private Uri StartVsftpd(string folder)
 		{
-			var repository = AppContext.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(repository, "stubs", "vsftpd")))
-				repository = Path.GetDirectoryName(repository.TrimEnd('/')) ?? throw new DirectoryNotFoundException("stubs/vsftpd");
-
 			var port = FreePort();
-			var vsftpd = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(repository, "stubs", "vsftpd", "start.sh")}\" \"{folder}\" {port}") { UseShellExecute = false });
+			var vsftpd = Process.Start(new ProcessStartInfo("bash", $"\"{TestEnvironment.RepositoryPath("stubs", "vsftpd", "start.sh")}\" \"{folder}\" {port}") { UseShellExecute = false });
 			_disposables.Insert(0, new Disposable(() => { if (!vsftpd.HasExited) vsftpd.Kill(); vsftpd.WaitForExit(); }));
 
 			WaitFor(() =>
@@ -103,13 +99,6 @@ namespace Lanratra.Tests
 			});
 			Assert.False(vsftpd.HasExited);
 			return new Uri($"ftp://127.0.0.1:{port}");
-		}
-
-		private class Disposable : IDisposable
-		{
-			private readonly Action _dispose;
-			public Disposable(Action dispose) => _dispose = dispose;
-			public void Dispose() => _dispose();
 		}
 
 		[Fact]

@@ -13,14 +13,12 @@ using System.ServiceModel.Dispatcher;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Lanratra.AutoUpdate.Base.Manager;
 using Lanratra.AutoUpdate.Base.Serializable;
 using Lanratra.AutoUpdate.Base.ServiceContracts;
 using Lanratra.AutoUpdate.UpdateServer.Helper;
 using Lanratra.AutoUpdate.UpdateServer.Managers;
 using Lanratra.AutoUpdate.UpdateServer.Services;
 using Lanratra.AutoUpdate.UpdateServer.Services.Behavior;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Lanratra.Tests
@@ -41,10 +39,7 @@ namespace Lanratra.Tests
 			var installation = System.Environment.GetEnvironmentVariable("LANRATRA_INSTALLATION_DIRECTORY");
 			var configuration = System.Environment.GetEnvironmentVariable("LANRATRA_CONFIGURATION_DIRECTORY");
 			var currentDirectory = System.Environment.CurrentDirectory;
-			const string VMS_KEY = BaseBundleManager.REGISTRY_KEY + @"\VMS";
-			bool registered;
-			using (var key = Registry.LocalMachine.OpenSubKey(VMS_KEY))
-				registered = key == null;
+			var vms = TestEnvironment.RegisterVms();
 			try
 			{
 				// What the start script does: a certificate next to the program bound to both ports, an installed VMS, the
@@ -52,19 +47,9 @@ namespace Lanratra.Tests
 				var certificate = Path.Combine(AppContext.BaseDirectory, "certificate.p12");
 				Directory.CreateDirectory(Path.Combine(dir, "config"));
 				if (!File.Exists(certificate))
-				{
-					var repository = AppContext.BaseDirectory;
-					while (!Directory.Exists(Path.Combine(repository, "stubs", "UpdateServer")))
-						repository = Path.GetDirectoryName(repository.TrimEnd('/'));
-					Run("bash", $"\"{Path.Combine(repository, "stubs", "UpdateServer", "make-certificate.sh")}\" \"{certificate}\"");
-				}
+					Run("bash", $"\"{TestEnvironment.RepositoryPath("stubs", "UpdateServer", "make-certificate.sh")}\" \"{certificate}\"");
 				foreach (var p in new[] { port, port + 1 })
 					Run("httpcfg", $"-add -port {p} -p12 \"{certificate}\" -pwd <certificate-password>");
-				if (registered)
-				{
-					using (var key = Registry.LocalMachine.CreateSubKey(VMS_KEY))
-						key.SetValue("Version", "7.3.1");
-				}
 				System.Environment.SetEnvironmentVariable("LANRATRA_INSTALLATION_DIRECTORY", dir);
 				System.Environment.SetEnvironmentVariable("LANRATRA_CONFIGURATION_DIRECTORY", Path.Combine(dir, "config"));
 				System.Environment.CurrentDirectory = dir;
@@ -97,8 +82,7 @@ namespace Lanratra.Tests
 			{
 				foreach (var p in new[] { port, port + 1 })
 					Run("httpcfg", $"-del -port {p}", false);
-				if (registered)
-					Registry.LocalMachine.DeleteSubKeyTree(VMS_KEY, false);
+				vms.Dispose();
 				System.Environment.SetEnvironmentVariable("LANRATRA_INSTALLATION_DIRECTORY", installation);
 				System.Environment.SetEnvironmentVariable("LANRATRA_CONFIGURATION_DIRECTORY", configuration);
 				System.Environment.CurrentDirectory = currentDirectory;

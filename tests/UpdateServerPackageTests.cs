@@ -14,7 +14,6 @@ using Lanratra.AutoUpdate.UpdateServer.Environment;
 using Lanratra.AutoUpdate.UpdateServer.Helper;
 using Lanratra.AutoUpdate.UpdateServer.Managers;
 using Lanratra.AutoUpdate.UpdateServer.Services;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Lanratra.Tests
@@ -34,8 +33,7 @@ namespace Lanratra.Tests
 		private readonly System.IO.Abstractions.FileSystem _fileSystem = new System.IO.Abstractions.FileSystem();
 		private readonly TestEnvironment _environment;
 		private readonly BundleManagerFactory _bundles;
-		private const string VMS_KEY = BaseBundleManager.REGISTRY_KEY + @"\VMS";
-		private readonly bool _registered;
+		private readonly IDisposable _vms = TestEnvironment.RegisterVms();
 
 		public UpdateServerPackageTests()
 		{
@@ -49,21 +47,11 @@ namespace Lanratra.Tests
 				new VmsBundleManager(_fileSystem, _environment),
 				new OcularisBundleManager(_fileSystem, _environment)
 			});
-
-			// An installed VMS: one registered already is used as it is, else one is registered for the test's run.
-			using (var key = Registry.LocalMachine.OpenSubKey(VMS_KEY))
-				_registered = key == null;
-			if (_registered)
-			{
-				using (var key = Registry.LocalMachine.CreateSubKey(VMS_KEY))
-					key.SetValue("Version", "7.3.1");
-			}
 		}
 
 		public void Dispose()
 		{
-			if (_registered)
-				Registry.LocalMachine.DeleteSubKeyTree(VMS_KEY, false);
+			_vms.Dispose();
 			if (Directory.Exists(_dir))
 				Directory.Delete(_dir, true);
 		}
