@@ -104,6 +104,28 @@ namespace Lanratra.Tests
 		}
 
 		[Fact]
+		public void CameraFrameOfARemotePluginReachesThePassiveChannelAsTrackingDataAndItsRulesAlert()
+		{
+			var plugin = new ChangeDetectionPlugin(MetaDataMode.MDMSync, DeviceType.DeviceRemote);
+			var channel = Assert.IsType<PassiveChannelAdapter>(new PluginAdapter(plugin).CreateNewChannel("cam1", 1, "", 0));
+			Assert.Equal(0, channel.Init());
+			Assert.Equal(ContractEnums.ChannelState.GOOD_VIEW, channel.ChannelState);
+			var camera = (ChangeDetectionChannel)plugin.Channels.Single();
+			camera.Rules.Add(Area("right", 16, Width));
+			var alerts = new List<Analytics.Contract.DataClasses.Alert>();
+			var received = new List<MetaData<ObjectTrackingData>>();
+			channel.AlertOccurred += (s, a) => alerts.Add(a);
+			channel.MetaDataAvailable += (s, md) => received.Add(md);
+
+			camera.SendCameraFrame(Frame(20, 4), Width, Height, 3000);
+
+			ObjectTrackingData target = Assert.Single(Assert.Single(received).Data);
+			Assert.Equal(new Rect(20, 4, 4, 4), target.BoundingBox);
+			Assert.Equal(0, target.BreakingRule);
+			Assert.Equal("right", Assert.Single(alerts).ThirdPartyRuleId);
+		}
+
+		[Fact]
 		public void GetChannelsKeepsOneAdapterPerLivePluginChannel()
 		{
 			var gone = NewChannel(1);

@@ -120,6 +120,18 @@ namespace SeeTec.VcaApi
         /// </summary>
         protected abstract MetaData Analyse(byte[] frame, long timeStamp, List<Alert> alerts, List<int> errors);
 
+        /// <summary>
+        /// For plugins that pull their own stream: analyses one frame of it like ProcessFrame and raises
+        /// MetaDataAvailable when the frame gave metadata.
+        /// </summary>
+        protected void ProcessStreamFrame(byte[] frame, long timeStamp)
+        {
+            if (Process(frame, timeStamp) != null)
+            {
+                MetaDataAvailable?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
         protected void SetChannelState(ChannelState state)
         {
             GetChannelState = state;
