@@ -270,6 +270,8 @@ namespace Lanratra.Tests
 			first.UpdateListInformationDAO.DataObject.UpdateList.Add(Update("7.3", "abc  a.zip"));
 			first.PatchListInformationDAO.DataObject.PatchList.Add(Patch("abc  p.zip"));
 			Assert.True(first.WriteAll());
+			// Other XML readers take each file by the encoding its declaration names.
+			Assert.All(Directory.GetFiles(_dir, "*.xml"), file => new System.Xml.XmlDocument().Load(file));
 
 			var second = new DataAccessManager(_fileSystem, environment);
 			_daos.Add(second.GroupListInformationDAO);

@@ -49,11 +49,14 @@ namespace Lanratra.Tests
 				Directory.Delete(_dir, true);
 		}
 
-		private void RegisterClient(DateTime? serviceContract) => _data.GroupListInformationDAO.GetGroup(new ClientInformation
+		/// <summary>
+		/// An old agent reports no bundles: the server counts it as having the installed main bundle.
+		/// </summary>
+		private void RegisterClient(DateTime? serviceContract, bool oldAgent = false) => _data.GroupListInformationDAO.GetGroup(new ClientInformation
 		{
 			IPAdress = "10.0.0.5",
 			ServiceContract = serviceContract,
-			InstalledBundles = { new BundleInformation { Bundle = Bundle.VMS, Description = "VMS", Version = "7.3.1" } }
+			InstalledBundles = oldAgent ? new List<BundleInformation>() : new List<BundleInformation> { new BundleInformation { Bundle = Bundle.VMS, Description = "VMS", Version = "7.3.1" } }
 		}, out _);
 
 		/// <summary>
@@ -101,14 +104,17 @@ namespace Lanratra.Tests
 			return new Uri($"ftp://127.0.0.1:{port}");
 		}
 
-		[Fact]
-		public void ScheduledCheckFindsAndDownloadsNewPatchIntoBundleDirectory()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void ScheduledCheckFindsAndDownloadsNewPatchIntoBundleDirectory(bool oldAgent)
 		{
 			var remote = Directory.CreateDirectory(Path.Combine(_dir, "ftp", "patches", "7.3.1")).FullName;
 			var content = Encoding.ASCII.GetBytes("patch bytes");
 			File.WriteAllBytes(Path.Combine(remote, PATCH), content);
 			var scheduler = NewScheduler(StartVsftpd(Path.Combine(_dir, "ftp")));
-			RegisterClient(DateTime.Now.AddYears(1));
+			_disposables.Add(TestEnvironment.RegisterVms());
+			RegisterClient(DateTime.Now.AddYears(1), oldAgent);
 
 			Assert.True(scheduler.CheckForPatchesOnline());
 			Assert.True(scheduler.CheckAndDownloadPatches());

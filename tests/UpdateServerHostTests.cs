@@ -71,12 +71,15 @@ namespace Lanratra.Tests
 					Call($"https://127.0.0.1:{port}/Update/SendInformation", token, CLIENT);
 					Assert.Equal(2, Read<UpdateListInformation>(Call($"https://127.0.0.1:{port}/Update/GetUpdates", token, CLIENT)).UpdateList.Count);
 					Assert.Equal("10.1.2.3", Read<ClientInformation[]>(Call($"https://127.0.0.1:{port + 1}/Admin/GetAllClients", token)).Single().IPAdress);
+					// The published lists are set only by the administrator, never through the client host.
+					Assert.Throws<WebException>(() => Call($"https://127.0.0.1:{port}/Download/SetUpdateListInformation", token, "{\"UpdateList\":[{\"Version\":\"9.9.9\"}]}"));
 
 					stop.Cancel();
 					Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
 					server.Dispose();
 				}
 				Assert.Contains("10.1.2.3", File.ReadAllText(Path.Combine(dir, "config", DataAccessManager.GROUPS_FILE)));
+				Assert.DoesNotContain("9.9.9", File.ReadAllText(Path.Combine(dir, "config", DataAccessManager.UPDATE_LIST_FILE)));
 			}
 			finally
 			{

@@ -207,6 +207,7 @@ namespace Lanratra.Tests
 			Assert.ThrowsAny<Exception>(() => manager.AddUpdateInformation(list, Info(Zip(Path.Combine(_dir, "in", "VMS_7.6.0.zip"), "Setup.exe", "x"))));
 			Assert.ThrowsAny<Exception>(() => manager.AddUpdateInformation(list, Info(Zip(Path.Combine(_dir, "in", "VMSServer.zip"), "Setup.exe", "x"))));
 			Assert.Equal("7.5.0", list.UpdateList.Single().Version);
+			Assert.False(File.Exists(Path.Combine(bundleFolder, "VMSServer.zip")));
 		}
 
 		[Fact]

@@ -53,10 +53,12 @@ namespace Lanratra.AutoUpdate.UpdateServer.Factories
                 return null;
             }
 
+            // A client that reports no bundles (an old agent) counts as having the main bundle, as in BundleGroupingHelper.
+            var mainBundleInformation = _bundleManagerFactory.GetInstalledMainBundleInformation();
             var validVersions = clientInformationList
-                .Where(c => c?.InstalledBundles != null)
-                .SelectMany(c => c.InstalledBundles)
-                .Where(b => b.Bundle == bundleInformation.Bundle && !string.IsNullOrWhiteSpace(b.Version))
+                .Where(c => c != null)
+                .SelectMany(c => c.InstalledBundles != null && c.InstalledBundles.Any() ? c.InstalledBundles : new List<BundleInformation> { mainBundleInformation })
+                .Where(b => b != null && b.Bundle == bundleInformation.Bundle && !string.IsNullOrWhiteSpace(b.Version))
                 .Select(b => b.Version)
                 .Distinct()
                 .ToList();

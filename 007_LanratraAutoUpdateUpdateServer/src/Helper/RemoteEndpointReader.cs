@@ -9,8 +9,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Helper
     public class RemoteEndpointReader : IRemoteEndpointReader
     {
         /// <summary>
-        /// An empty string when the request carries no address (outside a request, or under Mono's self-hosted HTTP
-        /// listener, which sets no RemoteEndpointMessageProperty): callers use the value as a session key.
+        /// An empty string when there is no address (outside a request): callers use the value as a session key.
         /// </summary>
         public string GetIpAddress()
         {

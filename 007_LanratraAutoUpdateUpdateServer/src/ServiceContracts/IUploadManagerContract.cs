@@ -6,8 +6,8 @@ using Lanratra.AutoUpdate.Base.Serializable;
 namespace SolneDor.UpdateServer.ServiceContracts
 {
     /// <summary>
-    /// The "Download" endpoint: serves the published patch and update files and sets the published lists.
-    /// A download holds a slot until the client calls FinishedFile.
+    /// The "Download" endpoint: serves the published patch and update files. A download holds a slot until the
+    /// client calls FinishedFile. The published lists are set in process only, by the administration service.
     /// </summary>
     [ServiceContract]
     public interface IUploadManagerContract
@@ -32,12 +32,8 @@ namespace SolneDor.UpdateServer.ServiceContracts
         [WebGet(UriTemplate = nameof(FinishedFile), ResponseFormat = WebMessageFormat.Json)]
         void FinishedFile();
 
-        [OperationContract]
-        [WebInvoke(Method = "POST", UriTemplate = nameof(SetUpdateListInformation), RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         void SetUpdateListInformation(UpdateListInformation updateListInformation);
 
-        [OperationContract]
-        [WebInvoke(Method = "POST", UriTemplate = nameof(SetPatchListInformation), RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         void SetPatchListInformation(PatchListInformation patchListInformation);
 
         [OperationContract]

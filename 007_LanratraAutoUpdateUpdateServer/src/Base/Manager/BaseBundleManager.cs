@@ -102,6 +102,20 @@ namespace Lanratra.AutoUpdate.Base.Manager
         }
 
         /// <summary>
+        /// The product and version an update's file name gives, e.g. VMSClient_7.3.1.zip gives VMSClient and 7.3.1; null
+        /// and "" where it names none. The longest product name wins, so VMSClientTools would not be read as VMSClient.
+        /// </summary>
+        public static (Product? Product, string Version) ReadUpdateName(string fileName)
+        {
+            var product = Enum.GetValues(typeof(Product)).Cast<Product>()
+                .Where(p => fileName.IndexOf(p.ToString(), StringComparison.OrdinalIgnoreCase) >= 0)
+                .OrderByDescending(p => p.ToString().Length)
+                .Select(p => (Product?)p)
+                .FirstOrDefault();
+            return (product, Regex.Match(fileName, @"\d+(\.\d+){1,3}").Value);
+        }
+
+        /// <summary>
         /// Unpacks each update .zip into the folder beside it that is named as the .zip without ".zip" (an existing folder is
         /// reused unless deleteAlreadyExtractedFolders) and lists it with the product and version its name gives, e.g.
         /// VMSClient_7.3.1.zip gives VMSClient 7.3.1, and the md5 lines of the folder's files. Other files are skipped.
@@ -112,13 +126,7 @@ namespace Lanratra.AutoUpdate.Base.Manager
 
             foreach (var file in files.Where(f => f.Extension.Equals(".zip", StringComparison.OrdinalIgnoreCase)))
             {
-                // The longest product name wins, so VMSClientTools would not be read as VMSClient.
-                var product = Enum.GetValues(typeof(Product)).Cast<Product>()
-                    .Where(p => file.Name.IndexOf(p.ToString(), StringComparison.OrdinalIgnoreCase) >= 0)
-                    .OrderByDescending(p => p.ToString().Length)
-                    .Select(p => (Product?)p)
-                    .FirstOrDefault();
-                var version = Regex.Match(file.Name, @"\d+(\.\d+){1,3}").Value;
+                var (product, version) = ReadUpdateName(file.Name);
 
                 if (product == null || version.Length == 0)
                 {

@@ -24,7 +24,7 @@ namespace Lanratra.AutoUpdate.Base.Manager
         /// <summary>
         /// Copies the update into the update directory of the installed bundle whose name its file name holds (else of the
         /// main bundle), unpacks it there and lists it in place of the entry for the same bundle and product. The given file
-        /// stays where it is.
+        /// stays where it is. A file name that gives no product or version is refused before anything is copied.
         /// </summary>
         public void AddUpdateInformation(UpdateListInformation updateListInformation, IFileInfo updateFile)
         {
@@ -32,14 +32,15 @@ namespace Lanratra.AutoUpdate.Base.Manager
                                     ?? _bundleManagerFactory.GetInstalledMainBundleInformation()
                                     ?? throw new Exception($"No bundle for update file {updateFile.Name} found!");
             var bundleManager = _bundleManagerFactory.GetBundleManager(bundleInformation);
+            var (product, version) = BaseBundleManager.ReadUpdateName(updateFile.Name);
 
-            var copy = updateFile.CopyTo(_fileSystem.Path.Combine(bundleManager.GetUpdateDirectoryInfo().FullName, updateFile.Name), true);
-            var updates = bundleManager.GetUpdateListInformationFromFiles(new List<IFileInfo> { copy }, true).UpdateList;
-
-            if (!updates.Any())
+            if (product == null || version.Length == 0)
             {
                 throw new Exception($"Update file {updateFile.Name} names no product or version of bundle {bundleManager.Bundle}!");
             }
+
+            var copy = updateFile.CopyTo(_fileSystem.Path.Combine(bundleManager.GetUpdateDirectoryInfo().FullName, updateFile.Name), true);
+            var updates = bundleManager.GetUpdateListInformationFromFiles(new List<IFileInfo> { copy }, true).UpdateList;
 
             foreach (var update in updates)
             {

@@ -58,10 +58,10 @@ namespace Lanratra.AutoUpdate.Base.Serializer
             try
             {
                 _fileSystem.Directory.CreateDirectory(_fileSystem.Path.GetDirectoryName(_fileSystem.Path.GetFullPath(FileName)));
-                using (var writer = new StringWriter())
+                using (var stream = new MemoryStream())
                 {
-                    _xmlSerializer.Serialize(writer, DataObject);
-                    _fileSystem.File.WriteAllText(FileName, writer.ToString());
+                    _xmlSerializer.Serialize(stream, DataObject);
+                    _fileSystem.File.WriteAllBytes(FileName, stream.ToArray());
                 }
 
                 return true;
