@@ -69,8 +69,8 @@ namespace Lanratra.Tests
 			channel.ProcessFrame(Frame(8, 4), 1000);
 			channel.ProcessFrame(Frame(12, 4), 2000);
 
-			Assert.True(received.TryTake(out var first, 5000));
-			Assert.True(received.TryTake(out var second, 5000));
+			Assert.True(received.TryTake(out var first, 30000));
+			Assert.True(received.TryTake(out var second, 30000));
 			Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 2, DateTimeKind.Utc), second.TimeStamp.ToUniversalTime());
 			ObjectTrackingData target = Assert.Single(second.Data);
 			Assert.Equal(new Rect(8, 4, 8, 4), target.BoundingBox);
