@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using Lanratra.AutoUpdate.Base.Enums;
 using Lanratra.AutoUpdate.Base.Factories;
+using Lanratra.AutoUpdate.Base.Helper;
 using Lanratra.AutoUpdate.Base.Manager;
 using Lanratra.AutoUpdate.Base.Serializable;
 using Lanratra.AutoUpdate.UpdateServer.Environment;
@@ -53,12 +54,10 @@ namespace Lanratra.AutoUpdate.UpdateServer.Factories
                 return null;
             }
 
-            // A client that reports no bundles (an old agent) counts as having the main bundle, as in BundleGroupingHelper.
-            var mainBundleInformation = _bundleManagerFactory.GetInstalledMainBundleInformation();
-            var validVersions = clientInformationList
-                .Where(c => c != null)
-                .SelectMany(c => c.InstalledBundles != null && c.InstalledBundles.Any() ? c.InstalledBundles : new List<BundleInformation> { mainBundleInformation })
-                .Where(b => b != null && b.Bundle == bundleInformation.Bundle && !string.IsNullOrWhiteSpace(b.Version))
+            // A client that reports no bundles (an old agent) counts as having the main bundle.
+            var validVersions = new BundleGroupingHelper(_bundleManagerFactory.GetInstalledMainBundleInformation(), clientInformationList.Where(c => c != null).ToList(), false)
+                .GetGroupedBundles()
+                .Where(b => b.Bundle == bundleInformation.Bundle && !string.IsNullOrWhiteSpace(b.Version))
                 .Select(b => b.Version)
                 .Distinct()
                 .ToList();
