@@ -93,6 +93,15 @@ namespace Lanratra.Tests
 		public void EncryptionRoundTripsAndRejectsWrongPasswordAndAlteredMessage()
 		{
 			Assert.True(AESEncryption.RunUnitTest());
+
+			const string accented = "Gr\u00fc\u00dfe aus K\u00f6ln";
+			Assert.Equal(accented, AESEncryption.Decrypt(AESEncryption.Encrypt(accented, Key), Key));
+			string sealedText = AESEncryption.EncryptWithAuthentication(accented, Key);
+			Assert.Equal(accented, AESEncryption.DecryptWithAuthentication(sealedText, Key));
+
+			// A truncated message too short for salts, IV and HMAC fails like any other.
+			string truncated = Convert.ToBase64String(Convert.FromBase64String(sealedText).Take(20).ToArray());
+			Assert.Equal("", AESEncryption.DecryptWithAuthentication(truncated, Key));
 		}
 	}
 }

@@ -88,10 +88,11 @@ namespace SYLANIX.SafeZoneSdk
     public OutputStream(EStreamType iStreamType, int iMaxBufferSize, string iExistingUri = "")
     {
       // An empty URI passes a null pointer, which the native side receives in place of a URI. A
-      // non-empty URI is passed as an ANSI copy in unmanaged memory.
+      // non-empty URI is passed as an ANSI copy in unmanaged memory, released after the call.
       var ptrUri = string.IsNullOrEmpty(iExistingUri) ? IntPtr.Zero : Marshal.StringToHGlobalAnsi(iExistingUri);
 
       _id = NativeMethods.DB_OS_Create((int)iStreamType, (uint)iMaxBufferSize, ptrUri);
+      Marshal.FreeHGlobal(ptrUri);
 
       // A negative id is an error code, not a stream, so it is stored to let GetLastErrorMessage
       // describe it.
@@ -134,8 +135,18 @@ namespace SYLANIX.SafeZoneSdk
 
       // The buffer length is passed so the native side can check it against width × height ×
       // format. For example, Bgr24 at 320×240 needs 230400 bytes. A mismatch returns
-      // InvalidDataSize, and data too large for the stream returns TooLargeDataSize.
-      _lastResultCode = NativeMethods.DB_OS_PutFrame(_id, Marshal.UnsafeAddrOfPinnedArrayElement(iPixelBuffer, 0), iPixelBuffer.Length, iImageWidth, iImageHeight, (int)iPixelFormat, unmanagedStr);
+      // InvalidDataSize, and data too large for the stream returns TooLargeDataSize. The buffer is
+      // pinned so the garbage collector cannot move it during the call.
+      var pinnedBuffer = GCHandle.Alloc(iPixelBuffer, GCHandleType.Pinned);
+      try
+      {
+        _lastResultCode = NativeMethods.DB_OS_PutFrame(_id, Marshal.UnsafeAddrOfPinnedArrayElement(iPixelBuffer, 0), iPixelBuffer.Length, iImageWidth, iImageHeight, (int)iPixelFormat, unmanagedStr);
+      }
+      finally
+      {
+        pinnedBuffer.Free();
+        Marshal.FreeHGlobal(unmanagedStr);
+      }
 
       if (0 != _lastResultCode)
       {

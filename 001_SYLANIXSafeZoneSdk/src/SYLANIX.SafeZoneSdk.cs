@@ -142,9 +142,8 @@ namespace SYLANIX.SafeZoneSdk
 
           using (var cryptoStream = new CryptoStream(output, aes.CreateEncryptor(key, iv), CryptoStreamMode.Write))
           {
-            // Text is encoded as ASCII, and Decrypt's StreamReader must read the bytes back as the
-            // same text.
-            var messageBytes = Encoding.ASCII.GetBytes(clearText);
+            // Text is encoded as UTF-8, which Decrypt's StreamReader reads back as the same text.
+            var messageBytes = Encoding.UTF8.GetBytes(clearText);
             cryptoStream.Write(messageBytes, 0, messageBytes.Length);
             // Closing the stream flushes the final padded block into the output. The output is
             // read only after this point.
@@ -207,7 +206,7 @@ namespace SYLANIX.SafeZoneSdk
         {
           using (var cryptoStream = new CryptoStream(outputEnc, aes.CreateEncryptor(key, iv), CryptoStreamMode.Write))
           {
-            var messageBytes = Encoding.ASCII.GetBytes(clearText);
+            var messageBytes = Encoding.UTF8.GetBytes(clearText);
             cryptoStream.Write(messageBytes, 0, messageBytes.Length);
             // Close writes the last padded block. ToArray must come after it, or the final block
             // would be missing.
@@ -333,6 +332,10 @@ namespace SYLANIX.SafeZoneSdk
         return "";
       }
 
+      // Shorter input cannot hold the salts, the IV and the HMAC.
+      if (input.Length < 64)
+        return "";
+
       // These offsets mirror the layout EncryptWithAuthentication writes: salts at 0 and 8, IV at
       // 16, HMAC in the last 32 bytes.
       var keySalt = new byte[SaltSize];
@@ -359,11 +362,15 @@ namespace SYLANIX.SafeZoneSdk
       }
 
       // The HMAC is checked over everything before the tag before any decryption takes place. A
-      // wrong password gives a different HMAC key, so it fails here as well.
+      // wrong password gives a different HMAC key, so it fails here as well. Every byte is
+      // compared, so the time taken does not tell how many of them match.
       using (var hmacSha256 = new HMACSHA256(hmacKey))
       {
         var calculatedHmac = hmacSha256.ComputeHash(input, 0, input.Length - DigestSize);
-        if (!calculatedHmac.SequenceEqual(hmac))
+        var difference = 0;
+        for (var i = 0; i < DigestSize; i++)
+          difference |= calculatedHmac[i] ^ hmac[i];
+        if (difference != 0)
         {
           return "";
         }
@@ -425,8 +432,10 @@ namespace SYLANIX.SafeZoneSdk
         return false;
       }
 
+      // Without authentication a wrong password can pass the padding check and give garbage, so
+      // only the clear text counts as a failure here.
       string emptyMessage = Decrypt(briefEncodedMessage, "My super strong but wrong password to use");
-      if (!String.IsNullOrEmpty(emptyMessage))
+      if (emptyMessage == "My clear test message to encrypt")
       {
         Console.WriteLine("Decrypt() with a wrong password returned unexpected value");
         return false;

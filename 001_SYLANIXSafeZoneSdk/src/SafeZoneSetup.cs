@@ -35,8 +35,8 @@ namespace SYLANIX.SafeZoneSdk
 		}
 
 		/// <summary>
-		/// Only one tool process per instance. A new Start kills and disposes the previous one
-		/// before launching.
+		/// Only one tool process per instance. A new Start detaches, kills and disposes the previous
+		/// one before launching.
 		/// </summary>
 		private Process		_process;
 
@@ -246,6 +246,8 @@ namespace SYLANIX.SafeZoneSdk
 			{
 				if ( _process != null )
 				{
+					_process.Exited			-= Process_Exited;
+
 					if ( !_process.HasExited )
 					{
 						_process.Kill();
@@ -295,15 +297,16 @@ namespace SYLANIX.SafeZoneSdk
 				}
 				else
 				{
+					// NoError here only means the tool is running. The real code is set by
+					// Process_Exited, which is attached before events are enabled so that a tool
+					// that has already exited still raises it.
+					ProcessExitCode			= SafeZoneSetupErrorCodes.NoError;
+
 					// Exited fires only when EnableRaisingEvents is true. The handler runs on a
 					// thread-pool thread, not the caller's thread.
+					_process.Exited			+= Process_Exited;
 					_process.EnableRaisingEvents
 											= true;
-					_process.Exited			+= Process_Exited;
-
-					// NoError here only means the tool is running. The real code is set by
-					// Process_Exited.
-					ProcessExitCode			= SafeZoneSetupErrorCodes.NoError;
 				}
 
 				return true;
@@ -318,13 +321,16 @@ namespace SYLANIX.SafeZoneSdk
 		}
 
 		/// <summary>
-		/// Reads _process, which a later Start may have replaced or disposed before this runs.
+		/// Reads the process that raised the event, not _process, which a later Start may have
+		/// replaced or disposed before this runs.
 		/// </summary>
 		private void		Process_Exited(object sender, EventArgs e)
 		{
-			if ( Enum.IsDefined( typeof(SafeZoneSetupErrorCodes), _process.ExitCode ) )
+			var				process = ( Process ) sender;
+
+			if ( Enum.IsDefined( typeof(SafeZoneSetupErrorCodes), process.ExitCode ) )
 			{
-				ProcessExitCode	= ( SafeZoneSetupErrorCodes ) _process.ExitCode;
+				ProcessExitCode	= ( SafeZoneSetupErrorCodes ) process.ExitCode;
 
 				MLog.Info( String.Format( "(NB) Process exited with code {0}", ProcessExitCode ) );
 			}
@@ -332,7 +338,7 @@ namespace SYLANIX.SafeZoneSdk
 			{
 				ProcessExitCode = SafeZoneSetupErrorCodes.UnknownError;
 
-				MLog.Info( String.Format( "(NB) Process exited with unknown error code {0}", _process.ExitCode ) );
+				MLog.Info( String.Format( "(NB) Process exited with unknown error code {0}", process.ExitCode ) );
 			}
 
 			// The event carries no arguments. Subscribers read ProcessExitCode from the sender.
