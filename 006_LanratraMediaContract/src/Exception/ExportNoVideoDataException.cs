@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace Lanratra.Media.Contract.Exception
 {
@@ -9,5 +10,8 @@ namespace Lanratra.Media.Contract.Exception
     public class ExportNoVideoDataException : ExportException
     {
         public ExportNoVideoDataException(string message) : base(message) { }
+        protected ExportNoVideoDataException(
+          SerializationInfo info,
+          StreamingContext context) : base(info, context) { }
     }
 }
