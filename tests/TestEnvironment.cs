@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Threading;
 using Lanratra.AutoUpdate.Base.Manager;
 using Lanratra.AutoUpdate.UpdateServer.Environment;
+using Lanratra.AutoUpdate.UpdateServer.Helper;
 using Microsoft.Win32;
 
 namespace Lanratra.Tests
@@ -53,6 +55,15 @@ namespace Lanratra.Tests
 				key.SetValue("Version", "7.3.1");
 			return new Disposable(() => Registry.LocalMachine.DeleteSubKeyTree(VMS_KEY, false));
 		}
+	}
+
+	/// <summary>
+	/// The caller's address a SessionHelper keys its sessions by: the one set, else one per thread.
+	/// </summary>
+	internal class Caller : IRemoteEndpointReader
+	{
+		public string Address;
+		public string GetIpAddress() => Address ?? "thread-" + Thread.CurrentThread.ManagedThreadId;
 	}
 
 	internal class Disposable : IDisposable

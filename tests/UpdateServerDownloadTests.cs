@@ -148,6 +148,28 @@ namespace Lanratra.Tests
 			Assert.False(scheduler.CheckForPatchesOnline());
 		}
 
+		[Fact]
+		public void ScheduledCheckRefusedForWantOfAServiceContractWaitsForTheNextDay()
+		{
+			var ftp = new ScriptedFtp { Lists = { ["patches"] = new string[0], ["updates"] = new string[0] } };
+			_disposables.Insert(0, ftp);
+			var scheduler = NewScheduler(ftp.Address);
+			_data.ServerConfigurationDAO.DataObject.TimeDownloadFromInternet = 0;
+			RegisterClient(DateTime.Now.AddDays(-1));
+
+			using (var stop = new CancellationTokenSource())
+			{
+				var run = scheduler.RunService(stop.Token);
+				WaitFor(() => _data.GroupListInformationDAO.LastSuccessfulConnection != default(DateTime));
+				var checkedAt = _data.GroupListInformationDAO.LastSuccessfulConnection;
+				// The loop polls every five seconds; a check due again would connect again.
+				Thread.Sleep(6000);
+				Assert.Equal(checkedAt, _data.GroupListInformationDAO.LastSuccessfulConnection);
+				stop.Cancel();
+				run.Wait();
+			}
+		}
+
 		private DownloadManager NewPatchManager(ScriptedFtp ftp, params string[] listing)
 		{
 			ftp.Lists["patches"] = new[] { "patches/7.3.1" };
@@ -163,6 +185,18 @@ namespace Lanratra.Tests
 		public void ListedNameOutsideDownloadDirectoryIsIgnored()
 		{
 			var manager = NewPatchManager(new ScriptedFtp(), "7.3.1/../VMS_7.3.1_Patch9.zip");
+
+			Assert.False(manager.CheckForNewFiles());
+			Assert.False(manager.ErrorOccur);
+		}
+
+		[Fact]
+		public void VersionWithoutItsOwnRemoteDirectoryIsNotLookedFor()
+		{
+			var ftp = new ScriptedFtp();
+			var manager = NewPatchManager(ftp, "7.3.1/" + PATCH);
+			ftp.Lists["patches"] = new[] { "patches/7.3.10" };
+			ftp.Lists.Remove("patches/7.3.1");
 
 			Assert.False(manager.CheckForNewFiles());
 			Assert.False(manager.ErrorOccur);
@@ -200,6 +234,31 @@ namespace Lanratra.Tests
 			Assert.True(File.Exists(local));
 			manager.DeleteCorruptFiles();
 			Assert.False(File.Exists(local));
+		}
+
+		[Fact]
+		public void EachDownloadPassHandsOnItsOwnFilesAndAFailedSizeRequestIsAnError()
+		{
+			var ftp = new ScriptedFtp { Sizes = { ["patches/7.3.1/" + PATCH] = 3 }, Files = { ["patches/7.3.1/" + PATCH] = new byte[3] } };
+			var manager = NewPatchManager(ftp, "7.3.1/" + PATCH);
+			List<System.IO.Abstractions.IFileInfo> downloaded = null;
+			manager.DownloadFinishedCallback = files => downloaded = files.ToList();
+			void Pass()
+			{
+				downloaded = null;
+				manager.StartDownloadTask();
+				WaitFor(() => downloaded != null);
+			}
+
+			Pass();
+			Pass();
+			Assert.Single(downloaded);
+			Assert.False(manager.ErrorOccur);
+
+			ftp.Sizes.Clear();
+			Pass();
+			Assert.Empty(downloaded);
+			Assert.True(manager.ErrorOccur);
 		}
 
 		/// <summary>

@@ -155,17 +155,22 @@ namespace Lanratra.Tests
 		private static T Read<T>(string json) =>
 			(T)new DataContractJsonSerializer(typeof(T)).ReadObject(new MemoryStream(Encoding.UTF8.GetBytes(json)));
 
-		private class Caller : IRemoteEndpointReader
-		{
-			public string Address;
-			public string GetIpAddress() => Address;
-		}
-
 		[Fact]
 		public void FiftySessionsDownloadAtOnceAndAnExpiredSessionLosesItsSlot()
 		{
 			var caller = new Caller();
 			var sessions = new SessionHelper(caller);
+			// Clients reserving and releasing at once (one session a thread), while the count purges expired sessions,
+			// leave every slot free.
+			Parallel.For(0, 8, _ =>
+			{
+				for (var i = 0; i < 20000; i++)
+				{
+					sessions.IsDownloadSlotAvailable();
+					sessions.ReserveClientDownloadSlot();
+					sessions.ReleaseClientDownloadSlot();
+				}
+			});
 			for (var i = 0; i < 50; i++)
 			{
 				caller.Address = "10.0.0." + i;
@@ -203,7 +208,7 @@ namespace Lanratra.Tests
 			Assert.Equal("4,5", converter.ConvertValueToString(new List<int> { 4, 5 }, typeof(List<int>)));
 			Assert.Equal("", converter.ConvertValueToString(null, typeof(List<long>)));
 			Assert.Equal(7, converter.ConvertStringToValue("7", typeof(int)));
-			Assert.Null(converter.ConvertStringToValue("seven", typeof(int)));
+			Assert.ThrowsAny<Exception>(() => converter.ConvertStringToValue("seven", typeof(int)));
 		}
 
 		[Fact]

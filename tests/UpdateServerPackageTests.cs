@@ -138,7 +138,7 @@ namespace Lanratra.Tests
 		}
 
 		[Fact]
-		public void GetFile64IgnoresCaseWhereCheckFile64DoesNotAndUnknownNamesAreRefused()
+		public void GetFile64AndCheckFile64IgnoreCaseAndUnknownNamesAreRefused()
 		{
 			Write(Path.Combine(_dir, "p", "VMS_Patch1.zip"), "abc");
 			Write(Path.Combine(_dir, "u", "Setup.exe"), "setup");
@@ -148,7 +148,8 @@ namespace Lanratra.Tests
 
 			Assert.True(upload.CheckFile64("VMS_Patch1.zip"));
 			Assert.True(upload.CheckFile64("Setup.exe"));
-			Assert.False(upload.CheckFile64("vms_patch1.ZIP"));
+			Assert.True(upload.CheckFile64("vms_patch1.ZIP"));
+			Assert.True(upload.CheckFile64("setup.EXE"));
 			Assert.False(upload.CheckFile64("Other.zip"));
 			Assert.Equal("abc", Text(upload.GetFile64("vms_patch1.ZIP")));
 			Assert.Equal("setup", Text(upload.GetFile64("SETUP.exe")));
@@ -184,6 +185,37 @@ namespace Lanratra.Tests
 			Assert.Equal("1.10.0", NewData().UpdateListInformationDAO.DataObject.UpdateList.Single().Version);
 			Assert.Equal("new", Text(upload.DownloadUpdateFile("Setup.exe", "VMS", "VMSClient")));
 			Assert.Equal(Bundle.VMS, NewData().PatchListInformationDAO.DataObject.PatchList.Single().Bundle);
+
+			// Lists without them: the update and the patch are no longer served.
+			upload.SetUpdateListInformation(new UpdateListInformation());
+			upload.SetPatchListInformation(new PatchListInformation());
+			Assert.ThrowsAny<Exception>(() => upload.DownloadUpdateFile("Setup.exe", "VMS", "VMSClient"));
+			Assert.ThrowsAny<Exception>(() => upload.DownloadPatchFile("VMS_Patch1.zip", "VMS"));
+		}
+
+		[Fact]
+		public void FileGoneAfterLoadingIsRefusedWithoutTakingADownloadSlot()
+		{
+			var patch = Write(Path.Combine(_dir, "p", "VMS_Patch1.zip"), "abc");
+			var update = Write(Path.Combine(_dir, "u", "Setup.exe"), "setup");
+			var caller = new Caller();
+			var sessions = new SessionHelper(caller);
+			var upload = new UploadManagerService(_fileSystem, NewData(), sessions);
+			upload.SetPatchListInformation(new PatchListInformation { PatchList = { new PatchInformation { Bundle = Bundle.VMS, Path = Path.Combine(_dir, "p") } } });
+			upload.SetUpdateListInformation(new UpdateListInformation { UpdateList = { new UpdateInformation { Bundle = Bundle.VMS, Product = Product.VMSClient, Version = "7.4.0", Path = Path.Combine(_dir, "u") } } });
+			File.Delete(patch);
+			File.Delete(update);
+
+			foreach (var download in new Action[] { () => upload.DownloadPatchFile("VMS_Patch1.zip", "VMS"), () => upload.DownloadUpdateFile("Setup.exe", "VMS", "VMSClient") })
+			{
+				for (var i = 0; i < 50; i++)
+				{
+					caller.Address = "10.0.0." + i;
+					Assert.ThrowsAny<Exception>(download);
+				}
+				caller.Address = "10.0.1.1";
+				Assert.True(sessions.IsDownloadSlotAvailable());
+			}
 		}
 
 		[Fact]

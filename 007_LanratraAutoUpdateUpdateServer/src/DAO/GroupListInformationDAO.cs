@@ -270,19 +270,21 @@ namespace Lanratra.AutoUpdate.UpdateServer.DAO
             try
             {
                 GroupInformation defaultGroup;
+                List<ClientInformation> defaultClients;
                 lock (_groupsLock)
                 {
                     defaultGroup = DataObject.GroupList.FirstOrDefault(x => x.GroupName.Equals(DEFAULT_GROUP_NAME));
+                    defaultClients = defaultGroup?.ClientInformations.ToList();
                 }
 
                 if (defaultGroup == null)
                     return false;
 
-                // Takes a separate snapshot under the lock; the default group's list itself is
-                // enumerated without the lock.
+                // Takes a separate snapshot under the lock; the default group's clients are
+                // enumerated from the copy taken under the lock above.
                 List<ClientInformation> allClientInformation = GetClientInformation();
 
-                foreach (ClientInformation client in defaultGroup.ClientInformations)
+                foreach (ClientInformation client in defaultClients)
                 {
                     if (allClientInformation.Exists(c => c.IPAdress == client.IPAdress))
                     {

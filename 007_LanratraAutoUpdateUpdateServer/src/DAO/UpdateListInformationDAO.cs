@@ -35,8 +35,12 @@ namespace Lanratra.AutoUpdate.UpdateServer.DAO
             BundleInformation bundleInformation,
             ProductInformation productInformation)
         {
-            // try to find the update information
-            var updateInformation = this.DataObject.UpdateList.FirstOrDefault(u => u.Bundle == bundleInformation?.Bundle && u.Product == productInformation?.Product);
+            // try to find the update information, under the lock its writers hold
+            UpdateInformation updateInformation;
+            lock (this._writeUpdateInformationLock)
+            {
+                updateInformation = this.DataObject.UpdateList.FirstOrDefault(u => u.Bundle == bundleInformation?.Bundle && u.Product == productInformation?.Product);
+            }
             // The null-conditional operators in the lookup let a null bundle or product reach this
             // point. The Description accesses here and in the defaults still need both to be
             // non-null.

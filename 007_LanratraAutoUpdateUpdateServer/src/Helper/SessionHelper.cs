@@ -33,10 +33,14 @@ namespace Lanratra.AutoUpdate.UpdateServer.Helper
             var clientSessionId = this.GetClientSessionId();
 
             // A session that already holds a slot always gets true, so a client with a running
-            // download is never turned away by the cap.
-            if (_downloadingSessionIds.Contains(clientSessionId))
+            // download is never turned away by the cap. The slots are guarded by the lock the
+            // purge holds on _clients.
+            lock (_clients)
             {
-                return true;
+                if (_downloadingSessionIds.Contains(clientSessionId))
+                {
+                    return true;
+                }
             }
 
             // Expired sessions are purged before counting so that their download slots are freed
@@ -109,7 +113,10 @@ namespace Lanratra.AutoUpdate.UpdateServer.Helper
             if (clientSessionId != null)
             {
                 // HashSet.Add ignores duplicates, so reserving twice still holds only one slot.
-                this._downloadingSessionIds.Add(clientSessionId);
+                lock (_clients)
+                {
+                    this._downloadingSessionIds.Add(clientSessionId);
+                }
             }
         }
 
@@ -117,9 +124,12 @@ namespace Lanratra.AutoUpdate.UpdateServer.Helper
         {
             var clientSessionId = this.GetClientSessionId();
 
-            if (clientSessionId != null && _downloadingSessionIds.Contains(clientSessionId))
+            lock (_clients)
             {
-                _downloadingSessionIds.Remove(clientSessionId);
+                if (clientSessionId != null && _downloadingSessionIds.Contains(clientSessionId))
+                {
+                    _downloadingSessionIds.Remove(clientSessionId);
+                }
             }
         }
 

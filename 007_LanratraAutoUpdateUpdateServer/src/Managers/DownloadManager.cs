@@ -26,7 +26,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
         private const int DOWNLOAD_BUFFER_SIZE = 2048;
         private readonly List<IFileInfo> _corruptFiles = new List<IFileInfo>();
         /// <summary>
-        /// Never cleared, so files from earlier runs are handed to DownloadFinishedCallback again.
+        /// Cleared at the start of each pass, so DownloadFinishedCallback gets that pass's files only.
         /// </summary>
         private readonly List<IFileInfo> _downloadedFiles = new List<IFileInfo>();
         private readonly IFileSystem _fileSystem;
@@ -75,8 +75,9 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
                 {
                     var remoteDirectories = GetFilesAndDirectories(_configuration.DownloadAddress.Combine(_configuration.RemoteDirectory));
 
-                    // Substring match, so a version "1.2" also matches a remote directory "1.2.3".
-                    if (remoteDirectories.Any(d => d.Contains(currentVersion)) == false)
+                    // The directory must be named after the version; listings may prefix it with
+                    // the parent directory, so "1.2" matches "1.2" or "updates/1.2" but not "1.2.3".
+                    if (remoteDirectories.Any(d => d == currentVersion || d.EndsWith("/" + currentVersion)) == false)
                     {
                         _log.Info("CheckForNewFiles",
                             $"No remote directory for {_configuration.RemoteDirectory}/{currentVersion} found!");
@@ -106,6 +107,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
         {
             ErrorOccur = false;
             _corruptFiles.Clear();
+            _downloadedFiles.Clear();
 
             foreach (var currentVersion in _configuration.ValidVersions)
             {
@@ -125,7 +127,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
                 var remoteDirectories = GetFilesAndDirectories(_configuration.DownloadAddress.Combine(_configuration.RemoteDirectory));
 
                 // A version with no remote directory is skipped silently.
-                if (remoteDirectories.Any(d => d.Contains(currentVersion)) == false)
+                if (remoteDirectories.Any(d => d == currentVersion || d.EndsWith("/" + currentVersion)) == false)
                 {
                     return;
                 }
@@ -188,6 +190,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
             catch (Exception ex)
             {
                 _log.Error("StartDownloadVersion", $"Exception in StartDownloadVersion! Message: {ex}");
+                ErrorOccur = true;
             }
         }
 

@@ -105,14 +105,18 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
                             _log.Info("RunService", "Checking for new updates or patches!");
 
                             // The non-short-circuit & makes the update check run even when the
-                            // patch check fails; the schedule only moves on by a day when both
-                            // succeed, otherwise it stays in the past or was reset by the retry
-                            // logic.
-                            if (CheckAndDownloadPatches() & CheckAndDownloadUpdates())
+                            // patch check fails. The schedule moves on to the configured time of
+                            // day when both succeed, and also when a check was refused (no valid
+                            // service contract, downloads disabled) and no retry was set; before
+                            // any client has connected it stays due.
+                            if (CheckAndDownloadPatches() & CheckAndDownloadUpdates() ||
+                                _nextSchedulerTime <= DateTime.Now && _dataAccessManager.GroupListInformationDAO.GetClientInformation().Any())
                             {
-                                // Adds a day to the scheduled time itself, not to the current
-                                // time, so the check keeps its configured time of day.
-                                _nextSchedulerTime = _nextSchedulerTime.AddDays(1);
+                                // The configured time, not a retry's, is the next check: today's
+                                // if it is still ahead, else tomorrow's.
+                                SetScheduleTime(TimeSpan.FromMilliseconds(_dataAccessManager.ServerConfigurationDAO.DataObject.TimeDownloadFromInternet));
+                                if (_nextSchedulerTime <= DateTime.Now)
+                                    _nextSchedulerTime = _nextSchedulerTime.AddDays(1);
                                 _log.Info("RunService", "Set next check to: " +
                                                         _nextSchedulerTime.ToShortTimeString());
                             }
@@ -149,9 +153,9 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
 
         private void SetScheduleTime(TimeSpan nextTime)
         {
-            // Always builds a time on today's date, so a time of day that is already past is due
-            // immediately; hours are taken modulo a day, so 25 hours gives 01:00.
-            _nextSchedulerTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month,DateTime.Now.Day,nextTime.Hours,nextTime.Minutes,0,0);
+            // Builds a time on today's date, so a time of day that is already past is due
+            // immediately; whole days are added, so 25 hours gives 01:00 tomorrow.
+            _nextSchedulerTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month,DateTime.Now.Day,nextTime.Hours,nextTime.Minutes,0,0).AddDays(nextTime.Days);
             _log.Info("RunService", "Set next check at: " + _nextSchedulerTime.ToShortTimeString());
         }
 
@@ -174,8 +178,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
             }
             else
             {
-                // Random offset of 30 to 60 minutes from now; if the result passes midnight the
-                // hours wrap, so the retry lands earlier today and is due immediately.
+                // Random offset of 30 to 60 minutes from now; past midnight it lands tomorrow.
                 SetScheduleTime(DateTime.Now.TimeOfDay.Add(TimeSpan.FromMilliseconds(new Random().Next(30*60*1000,60*60*1000))));
 #pragma warning disable S3457 // Format specifiers should be used correctly
                 _log.Info("RunService", $"Ftp server busy or offline! Set next check to: {_nextSchedulerTime.ToShortTimeString()}");

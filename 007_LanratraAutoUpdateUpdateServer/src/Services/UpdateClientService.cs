@@ -197,7 +197,7 @@ private string[] GetMd5PatchesForAllBundles()
     var bundle = _bundleManagerFactory.GetInstalledMainBundleInformation();
     // Only the first patch entry for the main bundle is used. An empty array is returned when
     // there is no such entry or it has no checksums.
-    var oImageInfo = _dataAccessManager.PatchListInformationDAO.DataObject.PatchList.FirstOrDefault(b => b.Bundle == bundle.Bundle);
+    var oImageInfo = _dataAccessManager.PatchListInformationDAO.DataObject.PatchList.FirstOrDefault(b => b.Bundle == bundle?.Bundle);
 
     if (oImageInfo?.Md5sum != null && oImageInfo.Md5sum.Any())
     {

@@ -182,8 +182,10 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
         /// </summary>
         public void StartDownloadOfUpdatesOrPatches()
         {
-            // With the option Nothing a manual trigger is ignored without any log entry or error.
-            if (_dataAccessManager.ServerConfigurationDAO.DataObject.DownloadFromInternet != Lanratra.AutoUpdate.Base.Enums.DownloadOption.Nothing)
+            // With the option Nothing, or a configuration that was never loaded, a manual trigger is
+            // ignored without any log entry or error.
+            if (_dataAccessManager.ServerConfigurationDAO.DataObject != null &&
+                _dataAccessManager.ServerConfigurationDAO.DataObject.DownloadFromInternet != Lanratra.AutoUpdate.Base.Enums.DownloadOption.Nothing)
             {
                 _log.Info("StartDownloadOfUpdatesOrPatches", " Download of updates and patches were triggered manually.");
                 // Both checks run one after the other; an error still schedules a retry in the

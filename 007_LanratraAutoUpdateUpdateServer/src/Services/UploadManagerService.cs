@@ -72,16 +72,16 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
                 return Stream.Null;
             }
 
-            // The slot stays reserved until the client calls FinishedFile; this method never
-            // releases it.
-            _sessionHelper.ReserveClientDownloadSlot();
-
             var updateFile = _updateFiles[bundle][product].First(f => f.Name.Equals(file, StringComparison.OrdinalIgnoreCase));
             _log.Info("DownloadUpdateFile",
                 "Client " + _sessionHelper.GetClientInformationBySessionId()?.IPAdress + " is downloading update file " + updateFile.FullName + " for bundle " + bundleAsString + " and product " + productAsString + "...");
 
             var fs = new FileStream(updateFile.FullName, FileMode.Open, FileAccess.Read);
             var reader = new StreamReader(fs);
+
+            // The slot is taken once the file is open and stays reserved until the client calls
+            // FinishedFile; this method never releases it.
+            _sessionHelper.ReserveClientDownloadSlot();
 
             // The returned stream is the FileStream itself; WCF reads it as the response body.
             return reader.BaseStream;
@@ -105,14 +105,14 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
                 return Stream.Null;
             }
 
-            // Released only through FinishedFile.
-            _sessionHelper.ReserveClientDownloadSlot();
-
             var patchFile = _patchFiles[bundle].First(f => f.Name.Equals(file, StringComparison.OrdinalIgnoreCase));
             _log.Info("DownloadUpdateFile",
                 "Client " + _sessionHelper.GetClientInformationBySessionId()?.IPAdress + " is downloading patch file " + patchFile.Name + " for bundle " + bundleAsString + "...");
             var fs = new FileStream(patchFile.FullName, FileMode.Open, FileAccess.Read);
             var reader = new StreamReader(fs);
+
+            // Taken once the file is open; released only through FinishedFile.
+            _sessionHelper.ReserveClientDownloadSlot();
 
             return reader.BaseStream;
         }
@@ -196,16 +196,15 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
             //first check patches, these are not product specific
             foreach (var bundle in GetAvailableBundles())
             {
-                // Unlike GetFile64 and the download methods, this comparison is case-sensitive, so
-                // a name that differs only in case returns false here.
-                if (_patchFiles.ContainsKey(bundle) && _patchFiles[bundle].Any(f => f.Name.Equals(file)))
+                // As in GetFile64, names are compared ignoring case.
+                if (_patchFiles.ContainsKey(bundle) && _patchFiles[bundle].Any(f => f.Name.Equals(file, StringComparison.OrdinalIgnoreCase)))
                 {
                     return true;
                 }
 
                 foreach (var product in GetAvailableProducts(bundle))
                 {
-                    if (_updateFiles.ContainsKey(bundle) && _updateFiles[bundle].ContainsKey(product) && _updateFiles[bundle][product].Any(f => f.Name.Equals(file)))
+                    if (_updateFiles.ContainsKey(bundle) && _updateFiles[bundle].ContainsKey(product) && _updateFiles[bundle][product].Any(f => f.Name.Equals(file, StringComparison.OrdinalIgnoreCase)))
                     {
                         return true;
                     }
@@ -229,6 +228,8 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
         {
             RemoveObsoleteUpdatesFromUpdateList();
 
+            // The files are loaded anew, so an update no longer listed is no longer served.
+            _updateFiles.Clear();
             var removeListInformation = new UpdateListInformation();
 
             foreach (var updateInformation in _dataAccessManager.UpdateListInformationDAO.DataObject.UpdateList)
@@ -321,7 +322,8 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
         /// </summary>
         public void LoadPatchListInformation()
         {
-            // Add patches from configuration
+            // Add patches from configuration; patches no longer listed are no longer served.
+            _patchFiles.Clear();
             var removePatchListInformation = new PatchListInformation();
             foreach (var patchInformation in _dataAccessManager.PatchListInformationDAO.DataObject.PatchList)
             {

@@ -58,10 +58,10 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services.Behavior
                     return base.ConvertStringToValue(parameter, parameterType);
                 }
             }
-            catch
+            catch when (parameterType == typeof(List<long>) || parameterType == typeof(List<int>))
             {
-                // Any conversion error, including from the base converter, yields null in place of
-                // a fault.
+                // A list that cannot be read yields null in place of a fault; errors of the base
+                // converter reach the caller, so the request is rejected.
                 return null;
             }
         }
