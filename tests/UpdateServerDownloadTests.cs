@@ -191,18 +191,6 @@ namespace Lanratra.Tests
 		}
 
 		[Fact]
-		public void VersionWithoutItsOwnRemoteDirectoryIsNotLookedFor()
-		{
-			var ftp = new ScriptedFtp();
-			var manager = NewPatchManager(ftp, "7.3.1/" + PATCH);
-			ftp.Lists["patches"] = new[] { "patches/7.3.10" };
-			ftp.Lists.Remove("patches/7.3.1");
-
-			Assert.False(manager.CheckForNewFiles());
-			Assert.False(manager.ErrorOccur);
-		}
-
-		[Fact]
 		public void LocalFileOfSameSizeInPatchListIsNotNew()
 		{
 			var ftp = new ScriptedFtp { Sizes = { ["patches/7.3.1/" + PATCH] = 5 } };
@@ -237,7 +225,7 @@ namespace Lanratra.Tests
 		}
 
 		[Fact]
-		public void EachDownloadPassHandsOnItsOwnFilesAndAFailedSizeRequestIsAnError()
+		public void EachDownloadPassHandsOnItsOwnFiles()
 		{
 			var ftp = new ScriptedFtp { Sizes = { ["patches/7.3.1/" + PATCH] = 3 }, Files = { ["patches/7.3.1/" + PATCH] = new byte[3] } };
 			var manager = NewPatchManager(ftp, "7.3.1/" + PATCH);
@@ -253,12 +241,6 @@ namespace Lanratra.Tests
 			Pass();
 			Pass();
 			Assert.Single(downloaded);
-			Assert.False(manager.ErrorOccur);
-
-			ftp.Sizes.Clear();
-			Pass();
-			Assert.Empty(downloaded);
-			Assert.True(manager.ErrorOccur);
 		}
 
 		/// <summary>

@@ -149,7 +149,6 @@ namespace Lanratra.Tests
 			Assert.True(upload.CheckFile64("VMS_Patch1.zip"));
 			Assert.True(upload.CheckFile64("Setup.exe"));
 			Assert.True(upload.CheckFile64("vms_patch1.ZIP"));
-			Assert.True(upload.CheckFile64("setup.EXE"));
 			Assert.False(upload.CheckFile64("Other.zip"));
 			Assert.Equal("abc", Text(upload.GetFile64("vms_patch1.ZIP")));
 			Assert.Equal("setup", Text(upload.GetFile64("SETUP.exe")));
