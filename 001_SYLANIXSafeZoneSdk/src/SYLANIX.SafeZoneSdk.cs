@@ -20,8 +20,7 @@ namespace SYLANIX.SafeZoneSdk
       var sb = new StringBuilder("{ ");
       for (var i = 0; i < byteArray.Length; i++)
       {
-        var b = byteArray[i];
-        sb.Append(b);
+        sb.Append(byteArray[i]);
         if (i < byteArray.Length - 1)
         {
           sb.Append(", ");
