@@ -433,8 +433,8 @@ namespace SYLANIX.SafeZoneSdk
 
       // Without authentication a wrong password can pass the padding check and give garbage, so
       // only the clear text counts as a failure here.
-      string emptyMessage = Decrypt(briefEncodedMessage, "My super strong but wrong password to use");
-      if (emptyMessage == "My clear test message to encrypt")
+      string wrongPasswordMessage = Decrypt(briefEncodedMessage, "My super strong but wrong password to use");
+      if (wrongPasswordMessage == "My clear test message to encrypt")
       {
         Console.WriteLine("Decrypt() with a wrong password returned unexpected value");
         return false;
