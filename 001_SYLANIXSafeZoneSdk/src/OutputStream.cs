@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using log4net;
-using MethodBase = System.Reflection.MethodBase;
 
 namespace SYLANIX.SafeZoneSdk
 {

@@ -7,8 +7,6 @@ using Newtonsoft.Json.Serialization;
 using log4net;
 using System.Reflection;
 using System.IO;
-using Console = System.Console;
-using MethodBase = System.Reflection.MethodBase;
 
 namespace SYLANIX.SafeZoneSdk
 {
