@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using ixdalin.security.dewarping;
-using e;
+using CrtImplementationDetails;
 
 /// <summary>
 /// The fields and helpers Module1.cs uses. Native routines of the mixed image are declared

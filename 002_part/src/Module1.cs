@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
 using ixdalin.security.dewarping;
-using e;
+using CrtImplementationDetails;
 
 internal partial class Module1
 {
@@ -1927,7 +1927,7 @@ internal partial class Module1
 	internal unsafe static void InitializeDefaultAppDomain(LanguageSupport* support)
 	{
 		// Set the stage message before the work, so a failure inside names this stage.
-		SetLoadErrorMessage((kp*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetLoadErrorMessage((gcroot<string>*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		InitializeDefaultDomainCore();
 	}
 
@@ -1936,7 +1936,7 @@ internal partial class Module1
 	internal unsafe static void RegisterForUnloadEvents(LanguageSupport* support)
 	{
 		// Set the stage message before registering, so a failure names this stage.
-		SetLoadErrorMessage((kp*)support, "The C++ module failed to load during registration for the unload events.\n");
+		SetLoadErrorMessage((gcroot<string>*)support, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUnloadHandler(OnAppDomainUnload);
 	}
 
@@ -2013,14 +2013,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static LanguageSupport* AllocHandleForModule(LanguageSupport* support)
 	{
-		AllocGcHandle((kp*)support);
+		AllocGcHandle((gcroot<string>*)support);
 		return support;
 	}
 
 	[SecurityCritical]
 	internal unsafe static void FreeHandleForModule(LanguageSupport* support)
 	{
-		FreeGcHandle((kp*)support);
+		FreeGcHandle((gcroot<string>*)support);
 	}
 
 	[SecurityCritical]
@@ -2037,7 +2037,7 @@ internal partial class Module1
 		{
 			// Set a generic message first, so a failure reports at least this text. Later stages
 			// replace it with their own message before they start.
-			SetLoadErrorMessage((kp*)support, "The C++ module failed to load.\n");
+			SetLoadErrorMessage((gcroot<string>*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -2057,7 +2057,7 @@ internal partial class Module1
 			{
 				ReleaseOnLoadFailure(support, innerException);
 			}
-			ThrowModuleLoadErrorWithInner(GetLoadErrorMessage((kp*)support), innerException);
+			ThrowModuleLoadErrorWithInner(GetLoadErrorMessage((gcroot<string>*)support), innerException);
 		}
 		catch
 		{
@@ -2065,12 +2065,12 @@ internal partial class Module1
 			{
 				ReleaseOnLoadFailure(support, null);
 			}
-			ThrowModuleLoadErrorWithInner(GetLoadErrorMessage((kp*)support), null);
+			ThrowModuleLoadErrorWithInner(GetLoadErrorMessage((gcroot<string>*)support), null);
 		}
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static string GetLoadErrorMessage(kp* pNativeString)
+	internal unsafe static string GetLoadErrorMessage(gcroot<string>* pNativeString)
 	{
 		// The first 8 bytes at pNativeString hold a GCHandle created by AllocGcHandle. Do not call
 		// this before that handle exists or after FreeGcHandle has zeroed the slot.
@@ -2080,7 +2080,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static kp* SetLoadErrorMessage(kp* pNativeString, string value)
+	internal unsafe static gcroot<string>* SetLoadErrorMessage(gcroot<string>* pNativeString, string value)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(long*)pNativeString);
 		gCHandle.Target = value;
@@ -2089,7 +2089,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeGcHandle(kp* pNativeString)
+	internal unsafe static void FreeGcHandle(gcroot<string>* pNativeString)
 	{
 		// Free the handle and zero the slot, so later readers see no handle rather than a freed
 		// one.
@@ -2100,7 +2100,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static kp* AllocGcHandle(kp* pNativeString)
+	internal unsafe static gcroot<string>* AllocGcHandle(gcroot<string>* pNativeString)
 	{
 		// The handle starts with a null target. SetLoadErrorMessage fills it in, and it must be
 		// released with FreeGcHandle.

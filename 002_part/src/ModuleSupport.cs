@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 // Runtime support of the mixed image: module load errors, the unload handler list and the
 // native startup state Module1 reads and writes.
-namespace e
+namespace CrtImplementationDetails
 {
 	internal enum Progress
 	{
@@ -16,16 +16,16 @@ namespace e
 	}
 
 	/// <summary>
-	/// A native string holder: the first 8 bytes hold a GCHandle to the managed string.
+	/// A native holder of a managed T: the first 8 bytes hold a GCHandle to it.
 	/// </summary>
-	internal struct kp
+	internal struct gcroot<T>
 	{
 		internal long handle;
 	}
 
 	internal struct LanguageSupport
 	{
-		internal kp errorMessage;
+		internal gcroot<string> errorMessage;
 	}
 
 	internal class ThisModule
