@@ -60,15 +60,15 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static extern unsafe bool IsLargeString(std.eh* p0);
+	internal static extern unsafe bool IsLargeString(std._String_val* p0);
 
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.eh* ConstructStringValueCore(std.eh* p0);
+	internal static extern unsafe std._String_val* ConstructStringValueCore(std._String_val* p0);
 
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.cr* AssignCString(std.cr* p0, sbyte* p1, ulong p2);
+	internal static extern unsafe std.basic_string* AssignCString(std.basic_string* p0, sbyte* p1, ulong p2);
 
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]

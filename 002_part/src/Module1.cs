@@ -78,7 +78,7 @@ internal partial class Module1
 
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe std.er* ConstructVectorStorage(std.er* p0);
+	internal static extern unsafe std._Vector_val* ConstructVectorStorage(std._Vector_val* p0);
 
 	[DllImport("ucrtbase.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_invalid_parameter_noinfo_noreturn", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -535,18 +535,18 @@ internal partial class Module1
 		DestroySystemError((std.system_error*)(void*)thisptr);
 	}
 
-	internal unsafe static std.de* GetByteAllocator(std.de* thisptr)
+	internal unsafe static std.allocator<byte>* GetByteAllocator(std.allocator<byte>* thisptr)
 	{
 		return thisptr;
 	}
 
-	internal unsafe static sbyte* GetCString(std.cr* thisptr)
+	internal unsafe static sbyte* GetCString(std.basic_string* thisptr)
 	{
-		sbyte* result = GetStringData(GetStringValue((std.ef*)thisptr));
+		sbyte* result = GetStringData(GetStringValue((std._String_alloc*)thisptr));
 		return result;
 	}
 
-	internal unsafe static void DestroyStringBuffer(std.eh._Bxty* thisptr)
+	internal unsafe static void DestroyStringBuffer(std._String_val._Bxty* thisptr)
 	{
 	}
 
@@ -554,7 +554,7 @@ internal partial class Module1
 	/// Small strings keep their characters inline. Large ones keep a heap pointer in the first 8
 	/// bytes.
 	/// </summary>
-	internal unsafe static sbyte* GetStringData(std.eh* thisptr)
+	internal unsafe static sbyte* GetStringData(std._String_val* thisptr)
 	{
 		sbyte* ptr = (sbyte*)thisptr;
 		if (IsLargeString(thisptr))
@@ -565,7 +565,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static sbyte* GetStringDataConst(std.eh* thisptr)
+	internal unsafe static sbyte* GetStringDataConst(std._String_val* thisptr)
 	{
 		sbyte* ptr = (sbyte*)thisptr;
 		if (IsLargeString(thisptr))
@@ -576,44 +576,44 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.el* CopyCharAllocator(std.el* thisptr, std.el* _Al)
+	internal unsafe static std.allocator<sbyte>* CopyCharAllocator(std.allocator<sbyte>* thisptr, std.allocator<sbyte>* _Al)
 	{
-		std.el* result = thisptr;
+		std.allocator<sbyte>* result = thisptr;
 		return result;
 	}
 
-	internal unsafe static std.eh* GetStringValue(std.ef* thisptr)
+	internal unsafe static std._String_val* GetStringValue(std._String_alloc* thisptr)
 	{
-		std.eh* result = GetPairValue((std.eg*)thisptr);
+		std._String_val* result = GetPairValue((std._Compressed_pair<std.allocator<sbyte>, std._String_val>*)thisptr);
 		return result;
 	}
 
-	internal unsafe static std.eh* GetStringValueConst(std.ef* thisptr)
+	internal unsafe static std._String_val* GetStringValueConst(std._String_alloc* thisptr)
 	{
-		std.eh* result = GetPairValueConst((std.eg*)thisptr);
+		std._String_val* result = GetPairValueConst((std._Compressed_pair<std.allocator<sbyte>, std._String_val>*)thisptr);
 		return result;
 	}
 
-	internal unsafe static std.el* GetCharAllocator(std.ef* thisptr)
+	internal unsafe static std.allocator<sbyte>* GetCharAllocator(std._String_alloc* thisptr)
 	{
-		std.el* result = GetPairAllocator((std.eg*)thisptr);
+		std.allocator<sbyte>* result = GetPairAllocator((std._Compressed_pair<std.allocator<sbyte>, std._String_val>*)thisptr);
 		return result;
 	}
 
-	internal unsafe static std.el* GetCharAllocatorConst(std.ef* thisptr)
+	internal unsafe static std.allocator<sbyte>* GetCharAllocatorConst(std._String_alloc* thisptr)
 	{
-		std.el* result = GetPairAllocatorConst((std.eg*)thisptr);
+		std.allocator<sbyte>* result = GetPairAllocatorConst((std._Compressed_pair<std.allocator<sbyte>, std._String_val>*)thisptr);
 		return result;
 	}
 
-	internal unsafe static void OrphanStringIterators(std.ef* thisptr)
+	internal unsafe static void OrphanStringIterators(std._String_alloc* thisptr)
 	{
 		OrphanAllIterators((std._Container_base0*)GetStringValueConst(thisptr));
 	}
 
-	internal unsafe static std.ef* ConstructStringStorage(std.ef* thisptr)
+	internal unsafe static std._String_alloc* ConstructStringStorage(std._String_alloc* thisptr)
 	{
-		ConstructStringPair((std.eg*)thisptr, new std._Zero_then_variadic_args_t());
+		ConstructStringPair((std._Compressed_pair<std.allocator<sbyte>, std._String_val>*)thisptr, new std._Zero_then_variadic_args_t());
 		return thisptr;
 	}
 
@@ -626,73 +626,73 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.cr* AssignCString(std.cr* thisptr, sbyte* _Ptr)
+	internal unsafe static std.basic_string* AssignCString(std.basic_string* thisptr, sbyte* _Ptr)
 	{
-		std.cr* result = AssignCString(thisptr, _Ptr, ConvertLength(GetStringLength(_Ptr)));
+		std.basic_string* result = AssignCString(thisptr, _Ptr, ConvertLength(GetStringLength(_Ptr)));
 		return result;
 	}
 
-	internal unsafe static sbyte* AllocateChars(std.el* thisptr, ulong _Count)
+	internal unsafe static sbyte* AllocateChars(std.allocator<sbyte>* thisptr, ulong _Count)
 	{
 		sbyte* result = (sbyte*)(void*)AllocateBytesRaw(GetAllocationCount(_Count));
 		return result;
 	}
 
-	internal unsafe static void DeallocateChars(std.el* thisptr, sbyte* _Ptr, ulong _Count)
+	internal unsafe static void DeallocateChars(std.allocator<sbyte>* thisptr, sbyte* _Ptr, ulong _Count)
 	{
 		DeallocateRaw(_Ptr, _Count);
 	}
 
-	internal unsafe static void DeallocateBytes(std.de* thisptr, byte* _Ptr, ulong _Count)
+	internal unsafe static void DeallocateBytes(std.allocator<byte>* thisptr, byte* _Ptr, ulong _Count)
 	{
 		DeallocateRaw(_Ptr, _Count);
 	}
 
-	internal unsafe static std.eh* GetPairValue(std.eg* thisptr)
+	internal unsafe static std._String_val* GetPairValue(std._Compressed_pair<std.allocator<sbyte>, std._String_val>* thisptr)
 	{
-		std.eh* result = (std.eh*)thisptr;
+		std._String_val* result = (std._String_val*)thisptr;
 		return result;
 	}
 
-	internal unsafe static std.eh* GetPairValueConst(std.eg* thisptr)
+	internal unsafe static std._String_val* GetPairValueConst(std._Compressed_pair<std.allocator<sbyte>, std._String_val>* thisptr)
 	{
-		std.eh* result = (std.eh*)thisptr;
+		std._String_val* result = (std._String_val*)thisptr;
 		return result;
 	}
 
-	internal unsafe static std.el* GetPairAllocator(std.eg* thisptr)
+	internal unsafe static std.allocator<sbyte>* GetPairAllocator(std._Compressed_pair<std.allocator<sbyte>, std._String_val>* thisptr)
 	{
-		std.el* result = (std.el*)thisptr;
+		std.allocator<sbyte>* result = (std.allocator<sbyte>*)thisptr;
 		return result;
 	}
 
-	internal unsafe static std.el* GetPairAllocatorConst(std.eg* thisptr)
+	internal unsafe static std.allocator<sbyte>* GetPairAllocatorConst(std._Compressed_pair<std.allocator<sbyte>, std._String_val>* thisptr)
 	{
-		std.el* result = (std.el*)thisptr;
+		std.allocator<sbyte>* result = (std.allocator<sbyte>*)thisptr;
 		return result;
 	}
 
-	internal unsafe static ulong GetMaxCharCount(std.el* A_0)
+	internal unsafe static ulong GetMaxCharCount(std.allocator<sbyte>* A_0)
 	{
 		ulong result = ulong.MaxValue;
 		return result;
 	}
 
-	internal unsafe static std.er* GetVectorValue(std.et* thisptr)
+	internal unsafe static std._Vector_val* GetVectorValue(std._Compressed_pair<std.allocator<byte>, std._Vector_val>* thisptr)
 	{
-		std.er* result = (std.er*)thisptr;
+		std._Vector_val* result = (std._Vector_val*)thisptr;
 		return result;
 	}
 
-	internal unsafe static std.er* GetVectorValueConst(std.et* thisptr)
+	internal unsafe static std._Vector_val* GetVectorValueConst(std._Compressed_pair<std.allocator<byte>, std._Vector_val>* thisptr)
 	{
-		std.er* result = (std.er*)thisptr;
+		std._Vector_val* result = (std._Vector_val*)thisptr;
 		return result;
 	}
 
-	internal unsafe static std.de* GetVectorAllocator(std.et* thisptr)
+	internal unsafe static std.allocator<byte>* GetVectorAllocator(std._Compressed_pair<std.allocator<byte>, std._Vector_val>* thisptr)
 	{
-		std.de* result = (std.de*)thisptr;
+		std.allocator<byte>* result = (std.allocator<byte>*)thisptr;
 		return result;
 	}
 
@@ -711,16 +711,16 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.ef* ConstructStringWithAllocator(std.ef* thisptr, std.el* _Al)
+	internal unsafe static std._String_alloc* ConstructStringWithAllocator(std._String_alloc* thisptr, std.allocator<sbyte>* _Al)
 	{
-		ConstructStringPairWithAllocator((std.eg*)thisptr, new std._One_then_variadic_args_t(), ForwardCharAllocator(_Al));
+		ConstructStringPairWithAllocator((std._Compressed_pair<std.allocator<sbyte>, std._String_val>*)thisptr, new std._One_then_variadic_args_t(), ForwardCharAllocator(_Al));
 		return thisptr;
 	}
 
-	internal unsafe static std.eg* ConstructStringPair(std.eg* thisptr, std._Zero_then_variadic_args_t A_0)
+	internal unsafe static std._Compressed_pair<std.allocator<sbyte>, std._String_val>* ConstructStringPair(std._Compressed_pair<std.allocator<sbyte>, std._String_val>* thisptr, std._Zero_then_variadic_args_t A_0)
 	{
-		ConstructCharAllocator((std.el*)thisptr);
-		ConstructStringValueCore((std.eh*)thisptr);
+		ConstructCharAllocator((std.allocator<sbyte>*)thisptr);
+		ConstructStringValueCore((std._String_val*)thisptr);
 		return thisptr;
 	}
 
@@ -730,14 +730,14 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static void DestroyCharPointer(std.el* A_0, sbyte** _Ptr)
+	internal unsafe static void DestroyCharPointer(std.allocator<sbyte>* A_0, sbyte** _Ptr)
 	{
 	}
 
 	/// <summary>
 	/// Placement-constructs one 8-byte pointer at _Ptr, copied from a.
 	/// </summary>
-	internal unsafe static void ConstructCharPointer(std.el* __unnamed000, sbyte** _Ptr, sbyte** a)
+	internal unsafe static void ConstructCharPointer(std.allocator<sbyte>* __unnamed000, sbyte** _Ptr, sbyte** a)
 	{
 		*(long*)@new(8uL, _Ptr) = *(long*)ForwardCharPointer(a);
 	}
@@ -764,15 +764,15 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.el* ConstructCharAllocator(std.el* thisptr)
+	internal unsafe static std.allocator<sbyte>* ConstructCharAllocator(std.allocator<sbyte>* thisptr)
 	{
-		std.el* result = thisptr;
+		std.allocator<sbyte>* result = thisptr;
 		return result;
 	}
 
-	internal unsafe static std.eh._Bxty* ConstructStringBufferUnion(std.eh._Bxty* thisptr)
+	internal unsafe static std._String_val._Bxty* ConstructStringBufferUnion(std._String_val._Bxty* thisptr)
 	{
-		std.eh._Bxty* result = thisptr;
+		std._String_val._Bxty* result = thisptr;
 		return result;
 	}
 
@@ -782,16 +782,16 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.el* ForwardCharAllocator(std.el* _Arg)
+	internal unsafe static std.allocator<sbyte>* ForwardCharAllocator(std.allocator<sbyte>* _Arg)
 	{
-		std.el* result = _Arg;
+		std.allocator<sbyte>* result = _Arg;
 		return result;
 	}
 
-	internal unsafe static std.eg* ConstructStringPairWithAllocator(std.eg* thisptr, std._One_then_variadic_args_t A_0, std.el* _Val1)
+	internal unsafe static std._Compressed_pair<std.allocator<sbyte>, std._String_val>* ConstructStringPairWithAllocator(std._Compressed_pair<std.allocator<sbyte>, std._String_val>* thisptr, std._One_then_variadic_args_t A_0, std.allocator<sbyte>* _Val1)
 	{
 		ForwardCharAllocator(_Val1);
-		ConstructStringValueCore((std.eh*)thisptr);
+		ConstructStringValueCore((std._String_val*)thisptr);
 		return thisptr;
 	}
 
@@ -801,38 +801,38 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static void DestroyByteRange(byte* __unnamed000, byte* __unnamed001, std.de* __unnamed002, std.bi __unnamed003)
+	internal unsafe static void DestroyByteRange(byte* __unnamed000, byte* __unnamed001, std.allocator<byte>* __unnamed002, std.bi __unnamed003)
 	{
 	}
 
-	internal unsafe static byte* AllocateBytes(std.de* thisptr, ulong _Count)
+	internal unsafe static byte* AllocateBytes(std.allocator<byte>* thisptr, ulong _Count)
 	{
 		byte* result = (byte*)(void*)AllocateBytesRaw(GetAllocationCount(_Count));
 		return result;
 	}
 
-	internal unsafe static ulong GetMaxByteCount(std.de* A_0)
+	internal unsafe static ulong GetMaxByteCount(std.allocator<byte>* A_0)
 	{
 		ulong result = ulong.MaxValue;
 		return result;
 	}
 
-	internal unsafe static std.de* GetVectorAllocatorConst(std.et* thisptr)
+	internal unsafe static std.allocator<byte>* GetVectorAllocatorConst(std._Compressed_pair<std.allocator<byte>, std._Vector_val>* thisptr)
 	{
-		std.de* result = (std.de*)thisptr;
+		std.allocator<byte>* result = (std.allocator<byte>*)thisptr;
 		return result;
 	}
 
-	internal unsafe static std.de* ForwardByteAllocator(std.de* _Arg)
+	internal unsafe static std.allocator<byte>* ForwardByteAllocator(std.allocator<byte>* _Arg)
 	{
-		std.de* result = _Arg;
+		std.allocator<byte>* result = _Arg;
 		return result;
 	}
 
-	internal unsafe static std.et* ConstructVectorPair(std.et* thisptr, std._One_then_variadic_args_t A_0, std.de* _Val1)
+	internal unsafe static std._Compressed_pair<std.allocator<byte>, std._Vector_val>* ConstructVectorPair(std._Compressed_pair<std.allocator<byte>, std._Vector_val>* thisptr, std._One_then_variadic_args_t A_0, std.allocator<byte>* _Val1)
 	{
 		ForwardByteAllocator(_Val1);
-		ConstructVectorStorage((std.er*)thisptr);
+		ConstructVectorStorage((std._Vector_val*)thisptr);
 		return thisptr;
 	}
 
@@ -877,7 +877,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static byte* CopyTrivialBytes(byte* _First, byte* _Last, byte* _Dest, std.de* A_3, std._Really_trivial_ptr_iterator_tag A_4, std.bi A_5)
+	internal unsafe static byte* CopyTrivialBytes(byte* _First, byte* _Last, byte* _Dest, std.allocator<byte>* A_3, std._Really_trivial_ptr_iterator_tag A_4, std.bi A_5)
 	{
 		byte* result = CopyBytesCore(_First, _Last, _Dest);
 		return result;
@@ -896,19 +896,19 @@ internal partial class Module1
 		piSingle = (float)(2.0 * (double)ArcCosFloat(0f));
 	}
 
-	internal unsafe static void DestroyString(std.ef* thisptr)
+	internal unsafe static void DestroyString(std._String_alloc* thisptr)
 	{
-		DestroyStringPair((std.eg*)thisptr);
+		DestroyStringPair((std._Compressed_pair<std.allocator<sbyte>, std._String_val>*)thisptr);
 	}
 
-	internal unsafe static void DestroyStringPair(std.eg* thisptr)
+	internal unsafe static void DestroyStringPair(std._Compressed_pair<std.allocator<sbyte>, std._String_val>* thisptr)
 	{
-		DestroyStringValue((std.eh*)thisptr);
+		DestroyStringValue((std._String_val*)thisptr);
 	}
 
-	internal unsafe static void DestroyStringValue(std.eh* thisptr)
+	internal unsafe static void DestroyStringValue(std._String_val* thisptr)
 	{
-		DestroyStringBuffer((std.eh._Bxty*)thisptr);
+		DestroyStringBuffer((std._String_val._Bxty*)thisptr);
 	}
 
 	internal static float ArcCosFloat(float _Xx)

@@ -2,19 +2,17 @@
 // so they are declared empty.
 namespace std
 {
-	internal struct er { }
-	internal struct ef { }
-	internal struct eg { }
+	internal struct _Vector_val { }
+	internal struct _String_alloc { }
+	internal struct _Compressed_pair<T1, T2> { }
 
-	internal struct eh
+	internal struct _String_val
 	{
 		internal struct _Bxty { }
 	}
 
-	internal struct el { }
-	internal struct et { }
-	internal struct de { }
-	internal struct cr { }
+	internal struct allocator<T> { }
+	internal struct basic_string { }
 	internal struct bi { }
 	internal struct bv { }
 	internal struct exception_ptr { }
