@@ -1017,14 +1017,14 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static float ClampTilt(MireLix.C_AIOD_CPU* thisptr, float newtilt, float zoom)
 	{
-		float num = 0f;
-		float num2 = (float)(0.44999998807907104 / (double)zoom);
-		double limit = (double)piDouble / 2.0 - 0.009999999776482582 - (double)num2;
+		float tilt = 0f;
+		float margin = (float)(0.44999998807907104 / (double)zoom);
+		double limit = (double)piDouble / 2.0 - 0.009999999776482582 - (double)margin;
 		// Clamp the low side first, then the high side. If limit is negative, the two clamps cross
 		// and the result is limit, not −limit.
-		num = (((double)newtilt > 0.0 - limit) ? newtilt : ((float)(0.0 - limit)));
-		num = ((limit < (double)num) ? ((float)limit) : num);
-		return num;
+		tilt = (((double)newtilt > 0.0 - limit) ? newtilt : ((float)(0.0 - limit)));
+		tilt = ((limit < (double)tilt) ? ((float)limit) : tilt);
+		return tilt;
 	}
 
 	/// <summary>
@@ -1260,15 +1260,15 @@ internal partial class Module1
 	internal static int PaethPredictor(int a, int b, int c)
 	{
 		int result;
-		int num = a + b - c;
-		int num2 = abs(num - a);
-		int num3 = abs(num - b);
-		int num4 = abs(num - c);
-		if (num2 <= num3 && num2 <= num4)
+		int p = a + b - c;
+		int pa = abs(p - a);
+		int pb = abs(p - b);
+		int pc = abs(p - c);
+		if (pa <= pb && pa <= pc)
 		{
 			result = a;
 		}
-		else if (num3 <= num4)
+		else if (pb <= pc)
 		{
 			result = b;
 		}
@@ -1348,7 +1348,7 @@ internal partial class Module1
 	/// </summary>
 	internal static int HighBit(uint z)
 	{
-		int num = 0;
+		int bit = 0;
 		int result;
 		if (z == 0)
 		{
@@ -1358,30 +1358,30 @@ internal partial class Module1
 		{
 			if (z >= 65536)
 			{
-				num += 16;
+				bit += 16;
 				z >>= 16;
 			}
 			if (z >= 256)
 			{
-				num += 8;
+				bit += 8;
 				z >>= 8;
 			}
 			if (z >= 16)
 			{
-				num += 4;
+				bit += 4;
 				z >>= 4;
 			}
 			if (z >= 4)
 			{
-				num += 2;
+				bit += 2;
 				z >>= 2;
 			}
 			if (z >= 2)
 			{
-				num++;
+				bit++;
 				z >>= 1;
 			}
-			result = num;
+			result = bit;
 		}
 		return result;
 	}
@@ -1451,16 +1451,16 @@ internal partial class Module1
 			{
 				// Skip the 5-byte colour-map spec and the 4-byte origin to reach the width.
 				Skip(s, 9);
-				int num2 = ReadUInt16LittleEndian(s);
-				if (num2 < 1)
+				int width = ReadUInt16LittleEndian(s);
+				if (width < 1)
 				{
 					Rewind(s);
 					result = 0;
 				}
 				else
 				{
-					int num3 = ReadUInt16LittleEndian(s);
-					if (num3 < 1)
+					int height = ReadUInt16LittleEndian(s);
+					if (height < 1)
 					{
 						Rewind(s);
 						result = 0;
@@ -1475,18 +1475,18 @@ internal partial class Module1
 					case 24:
 					case 32:
 					{
-						int num4 = num;
+						int bitsPerPixel = num;
 						if (x != null)
 						{
-							*x = num2;
+							*x = width;
 						}
 						if (y != null)
 						{
-							*y = num3;
+							*y = height;
 						}
 						if (comp != null)
 						{
-							*comp = num4 / 8;
+							*comp = bitsPerPixel / 8;
 						}
 						result = 1;
 						break;
@@ -1653,8 +1653,8 @@ internal partial class Module1
 			// 12 bytes covers the file size, the reserved words and the data offset that come
 			// after the signature.
 			Skip(s, 12);
-			uint num = ReadUInt32LittleEndian(s);
-			switch (num)
+			uint headerSize = ReadUInt32LittleEndian(s);
+			switch (headerSize)
 			{
 			case 12u:
 			case 40u:
@@ -1663,7 +1663,7 @@ internal partial class Module1
 			case 124u:
 				// A 12-byte header stores 16-bit dimensions, and all the larger headers store
 				// 32-bit ones.
-				if (num == 12)
+				if (headerSize == 12)
 				{
 					*x = ReadUInt16LittleEndian(s);
 					*y = ReadUInt16LittleEndian(s);
@@ -1715,9 +1715,9 @@ internal partial class Module1
 		{
 			// Skip the 6 reserved bytes after the version.
 			Skip(s, 6);
-			int num = ReadUInt16BigEndian(s);
+			int channelCount = ReadUInt16BigEndian(s);
 			// The channel count must be in 0..16.
-			if (num < 0 || num > 16)
+			if (channelCount < 0 || channelCount > 16)
 			{
 				Rewind(s);
 				result = 0;
@@ -1813,13 +1813,13 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int ReadInteger(stbi__context* s, sbyte* c)
 	{
-		int num = 0;
+		int value = 0;
 		while (AtEnd(s) == 0 && IsDigit(*c) != 0)
 		{
-			num = num * 10 + (*c - 48);
+			value = value * 10 + (*c - 48);
 			*c = (sbyte)ReadByte(s);
 		}
-		int result = num;
+		int result = value;
 		return result;
 	}
 
@@ -1966,7 +1966,7 @@ internal partial class Module1
 	[SecurityCritical]
 	[PrePrepareMethod]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal static void OnAppDomainUnload(object A_0, EventArgs A_1)
+	internal static void OnAppDomainUnload(object source, EventArgs arguments)
 	{
 		// Requires unload registration, and the exchange lets only the first caller through.
 		// Repeated or concurrent unload events therefore run the exit callbacks at most once until
@@ -1975,9 +1975,9 @@ internal partial class Module1
 		{
 			// Decrement before running the callbacks. Only the caller that drops the count to zero
 			// tears down the default domain, and it does so after the callbacks have run.
-			bool num = Interlocked.Decrement(ref moduleRefCount) == 0;
+			bool lastReference = Interlocked.Decrement(ref moduleRefCount) == 0;
 			RunAppExitCallback();
-			if (num)
+			if (lastReference)
 			{
 				UninitializeDefaultDomain();
 			}
@@ -1993,9 +1993,9 @@ internal partial class Module1
 		// together with the original load exception, so neither one is lost.
 		try
 		{
-			bool num = ((Interlocked.Decrement(ref moduleRefCount) == 0) ? true : false);
+			bool lastReference = Interlocked.Decrement(ref moduleRefCount) == 0;
 			RunAppExitCallback();
-			if (num)
+			if (lastReference)
 			{
 				UninitializeDefaultDomain();
 			}
