@@ -450,7 +450,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static sbyte* CopyChars(sbyte* _First1, sbyte* _First2, ulong _Count)
 	{
-		sbyte* result = (sbyte*)(void*)memcpy(_First1, _First2, _Count);
+		sbyte* result = (sbyte*)memcpy(_First1, _First2, _Count);
 		return result;
 	}
 
@@ -459,7 +459,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static sbyte* MoveChars(sbyte* _First1, sbyte* _First2, ulong _Count)
 	{
-		sbyte* result = (sbyte*)(void*)memmove(_First1, _First2, _Count);
+		sbyte* result = (sbyte*)memmove(_First1, _First2, _Count);
 		return result;
 	}
 
@@ -512,27 +512,27 @@ internal partial class Module1
 
 	internal unsafe static void DestroyRuntimeError(std.runtime_error* thisptr)
 	{
-		DestroyException((std.exception*)(void*)thisptr);
+		DestroyException((std.exception*)thisptr);
 	}
 
 	internal unsafe static void DestroyBadCast(std.bad_cast* thisptr)
 	{
-		DestroyException((std.exception*)(void*)thisptr);
+		DestroyException((std.exception*)thisptr);
 	}
 
 	internal unsafe static void DestroySystemErrorBase(std._System_error* thisptr)
 	{
-		DestroyRuntimeError((std.runtime_error*)(void*)thisptr);
+		DestroyRuntimeError((std.runtime_error*)thisptr);
 	}
 
 	internal unsafe static void DestroySystemError(std.system_error* thisptr)
 	{
-		DestroySystemErrorBase((std._System_error*)(void*)thisptr);
+		DestroySystemErrorBase((std._System_error*)thisptr);
 	}
 
 	internal unsafe static void DestroyIosFailure(std.ios_base.failure* thisptr)
 	{
-		DestroySystemError((std.system_error*)(void*)thisptr);
+		DestroySystemError((std.system_error*)thisptr);
 	}
 
 	internal unsafe static std.allocator<byte>* GetByteAllocator(std.allocator<byte>* thisptr)
@@ -634,7 +634,7 @@ internal partial class Module1
 
 	internal unsafe static sbyte* AllocateChars(std.allocator<sbyte>* thisptr, ulong _Count)
 	{
-		sbyte* result = (sbyte*)(void*)AllocateBytesRaw(GetAllocationCount(_Count));
+		sbyte* result = (sbyte*)AllocateBytesRaw(GetAllocationCount(_Count));
 		return result;
 	}
 
@@ -807,7 +807,7 @@ internal partial class Module1
 
 	internal unsafe static byte* AllocateBytes(std.allocator<byte>* thisptr, ulong _Count)
 	{
-		byte* result = (byte*)(void*)AllocateBytesRaw(GetAllocationCount(_Count));
+		byte* result = (byte*)AllocateBytesRaw(GetAllocationCount(_Count));
 		return result;
 	}
 
@@ -1079,7 +1079,7 @@ internal partial class Module1
 	internal unsafe static int ReadStreamCallback(void* user, sbyte* data, int size)
 	{
 		// An element size of 1 makes fread return a byte count, which is 0..size.
-		int result = (int)(void*)fread((void*)data, 1uL, (ulong)size, (_iobuf*)user);
+		int result = (int)fread(data, 1uL, (ulong)size, (_iobuf*)user);
 		return result;
 	}
 
