@@ -1060,8 +1060,7 @@ internal partial class Module1
 
 	internal unsafe static uint CpuGetImageSize(MireLix.C_AIOD_CPU* thisptr, uint* width, uint* height, uint* stride)
 	{
-		uint num = (uint)(false ? 1 : 0);
-		uint result = num;
+		uint result = 0u;
 		return result;
 	}
 
@@ -1233,8 +1232,7 @@ internal partial class Module1
 		n = ((n & 0xCCCC) >> 2) | ((n & 0x3333) << 2);
 		n = ((n & 0xF0F0) >> 4) | ((n & 0xF0F) << 4);
 		n = ((n & 0xFF00) >> 8) | ((n & 0xFF) << 8);
-		int num = n;
-		int result = num;
+		int result = n;
 		return result;
 	}
 
@@ -1406,7 +1404,7 @@ internal partial class Module1
 	/// </summary>
 	internal static int ShiftSigned(int v, int shift, int bits)
 	{
-		int num = 0;
+		int offset = 0;
 		if (shift < 0)
 		{
 			v <<= -shift;
@@ -1415,12 +1413,12 @@ internal partial class Module1
 		{
 			v >>= shift;
 		}
-		int num2 = v;
-		for (num = bits; num < 8; num += bits)
+		int sum = v;
+		for (offset = bits; offset < 8; offset += bits)
 		{
-			num2 += v >> num;
+			sum += v >> offset;
 		}
-		int result = num2;
+		int result = sum;
 		return result;
 	}
 
@@ -2243,7 +2241,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		int num = 0;
+		int result = 0;
 		// Returns 0 and allocates nothing when no fiber scope value can be set up.
 		if (true == TryEnterFiberScope())
 		{
@@ -2255,9 +2253,9 @@ internal partial class Module1
 			onExitBegin = (delegate*<void>*)EncodePointer(intPtr.ToPointer());
 			onExitEnd = onExitBegin;
 			exitListSize = 32uL;
-			num = 1;
+			result = 1;
 		}
-		return num;
+		return result;
 	}
 
 	[DebuggerStepThrough]
