@@ -575,7 +575,7 @@ namespace Lanratra.Analytics.Adapter
         /// </summary>
         private LanratraAnalytics.Channel CreateChannelAdapter(ApiChannel channel)
         {
-            return _device.PluginType != DeviceType.DeviceLocal ? new PassiveChannelAdapter(channel) : (LanratraAnalytics.Channel)new ActiveChannelAdapter(channel);
+            return _device.PluginType != DeviceType.DeviceLocal ? new PassiveChannelAdapter(channel) : new ActiveChannelAdapter(channel);
         }
 
         #endregion private methods
