@@ -718,7 +718,7 @@ namespace Lanratra.Analytics.Adapter
     {
         internal static Contract.DataClasses.Rule Convert(Rule oldRule)
         {
-            Contract.DataClasses.Rule analyticsRule = new Contract.DataClasses.Rule(oldRule.Name)
+            return new Contract.DataClasses.Rule(oldRule.Name)
             {
                 Enabled = oldRule.Enabled,
                 Description = oldRule.Description,
@@ -727,8 +727,6 @@ namespace Lanratra.Analytics.Adapter
                 Type = ConvertRuleType(oldRule.Type),
                 Primitives = oldRule.Primitives.ConvertAll(ConvertRulePrimitive)
             };
-
-            return analyticsRule;
         }
 
         /// <summary>
