@@ -36,23 +36,23 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
 
             try
             {
-                var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.LocalMachine);
-                var store2 = new X509Store(StoreName.AuthRoot, StoreLocation.LocalMachine);
-                var store3 = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+                var trustedPublisherStore = new X509Store(StoreName.TrustedPublisher, StoreLocation.LocalMachine);
+                var authRootStore = new X509Store(StoreName.AuthRoot, StoreLocation.LocalMachine);
+                var personalStore = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 
                 _log.Info("CertificateManager", "Open certificate store in R/W mode to add certificate...");
-                store.Open(OpenFlags.ReadWrite);
-                store2.Open(OpenFlags.ReadWrite);
-                store3.Open(OpenFlags.ReadWrite);
+                trustedPublisherStore.Open(OpenFlags.ReadWrite);
+                authRootStore.Open(OpenFlags.ReadWrite);
+                personalStore.Open(OpenFlags.ReadWrite);
 
                 _log.Info("CertificateManager", "Trying to add certificate to the store...");
-                store.Add(Certificate);
-                store2.Add(Certificate);
-                store3.Add(Certificate);
+                trustedPublisherStore.Add(Certificate);
+                authRootStore.Add(Certificate);
+                personalStore.Add(Certificate);
 
-                store.Close();
-                store2.Close();
-                store3.Close();
+                trustedPublisherStore.Close();
+                authRootStore.Close();
+                personalStore.Close();
 
                 _log.Info("CertificateManager", "Certificate added, closing store now.");
             }
