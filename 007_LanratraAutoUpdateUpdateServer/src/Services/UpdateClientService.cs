@@ -75,9 +75,9 @@ public UpdateListInformation GetUpdates(ClientInformation clientInformation)
 
     try
     {
-        // The group is looked up once and reused for all bundles; its id comes back through the
-        // out parameter.
-        GroupInformation info = _dataAccessManager.GroupListInformationDAO.GetGroup(clientInformation, out int id);
+        // The group is looked up once and reused for all bundles; the client's delay comes back
+        // through the out parameter.
+        GroupInformation info = _dataAccessManager.GroupListInformationDAO.GetGroup(clientInformation, out int delay);
 
         foreach (var bundle in clientInformation.InstalledBundles)
         {
@@ -87,7 +87,7 @@ public UpdateListInformation GetUpdates(ClientInformation clientInformation)
                 // with two bundles of three products each gets six entries. The default group
                 // ready status is queried again for every entry.
                 resUpdateList.UpdateList.Add(_dataAccessManager.UpdateListInformationDAO.GetGroupUpdateInformation(
-                    info, id, this._dataAccessManager.GroupListInformationDAO.CheckReadyStatusInDefaultGroup(),
+                    info, delay, this._dataAccessManager.GroupListInformationDAO.CheckReadyStatusInDefaultGroup(),
                     bundle, prodInfo));
             }
         }
@@ -114,13 +114,13 @@ public PatchListInformation GetPatches(ClientInformation clientInformation)
 
     try
     {
-        GroupInformation info = _dataAccessManager.GroupListInformationDAO.GetGroup(clientInformation, out int id);
+        GroupInformation info = _dataAccessManager.GroupListInformationDAO.GetGroup(clientInformation, out int delay);
 
         foreach (var bundle in clientInformation.InstalledBundles)
         {
             // Unlike GetUpdates, patches are gathered per bundle, not per product.
             resPatchListInformation.PatchList.Add(_dataAccessManager.PatchListInformationDAO.GetGroupPatchInformation(
-                info, id, this._dataAccessManager.GroupListInformationDAO.CheckReadyStatusInDefaultGroup(), bundle));
+                info, delay, this._dataAccessManager.GroupListInformationDAO.CheckReadyStatusInDefaultGroup(), bundle));
         }
     }
     catch (Exception ex)
@@ -139,11 +139,11 @@ public PatchListInformation GetPatches(ClientInformation clientInformation)
 [Obsolete("New UpdateAgents should use GetUpdatesForBundle instead!")]
 public UpdateInformation UpdatesAvailable(ClientInformation clientInformation)
 {
-    var info = _dataAccessManager.GroupListInformationDAO.GetGroup(clientInformation, out int id);
+    var info = _dataAccessManager.GroupListInformationDAO.GetGroup(clientInformation, out int delay);
 
     // Old agents report no bundles, so the answer is built from the fallback bundle and product
     // chosen in the constructor.
-    var updateInformation = _dataAccessManager.UpdateListInformationDAO.GetGroupUpdateInformation(info, id, this._dataAccessManager.GroupListInformationDAO.CheckReadyStatusInDefaultGroup(), _fallbackBundleInformation, _fallbackProductInformation);
+    var updateInformation = _dataAccessManager.UpdateListInformationDAO.GetGroupUpdateInformation(info, delay, this._dataAccessManager.GroupListInformationDAO.CheckReadyStatusInDefaultGroup(), _fallbackBundleInformation, _fallbackProductInformation);
     // Available is forced to true whatever the lookup returned, so old agents always go on to ask
     // for the update.
     updateInformation.Available = true;
@@ -169,8 +169,8 @@ public UpdateInformation UpdatesAvailable64(ClientInformation clientInformation)
 [Obsolete("New UpdateAgents should use GetPatches method.")]
 public PatchInformation PatchesAvailable(ClientInformation clientInformation)
 {
-    var info = this._dataAccessManager.GroupListInformationDAO.GetGroup(clientInformation, out int id);
-    var patchInformation = _dataAccessManager.PatchListInformationDAO.GetGroupPatchInformation(info, id, this._dataAccessManager.GroupListInformationDAO.CheckReadyStatusInDefaultGroup(), _fallbackBundleInformation);
+    var info = this._dataAccessManager.GroupListInformationDAO.GetGroup(clientInformation, out int delay);
+    var patchInformation = _dataAccessManager.PatchListInformationDAO.GetGroupPatchInformation(info, delay, this._dataAccessManager.GroupListInformationDAO.CheckReadyStatusInDefaultGroup(), _fallbackBundleInformation);
 
     // Checksums are only sent to clients that have an IP address and report at least one installed
     // feature; everyone else gets the group patch information without them.
@@ -197,11 +197,11 @@ private string[] GetMd5PatchesForAllBundles()
     var bundle = _bundleManagerFactory.GetInstalledMainBundleInformation();
     // Only the first patch entry for the main bundle is used. An empty array is returned when
     // there is no such entry or it has no checksums.
-    var oImageInfo = _dataAccessManager.PatchListInformationDAO.DataObject.PatchList.FirstOrDefault(b => b.Bundle == bundle?.Bundle);
+    var patchInformation = _dataAccessManager.PatchListInformationDAO.DataObject.PatchList.FirstOrDefault(b => b.Bundle == bundle?.Bundle);
 
-    if (oImageInfo?.Md5sum != null && oImageInfo.Md5sum.Any())
+    if (patchInformation?.Md5sum != null && patchInformation.Md5sum.Any())
     {
-        resMd5.AddRange(oImageInfo.Md5sum);
+        resMd5.AddRange(patchInformation.Md5sum);
     }
 
     return resMd5.ToArray();
