@@ -23,8 +23,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
         public IAuthorizationManagerContract CreateAuthorizationManagerService()
         {
             var chiffre = GetChiffre();
-            var service = new AuthorizationManagerService(chiffre);
-            return service;
+            return new AuthorizationManagerService(chiffre);
         }
 
         private string GetChiffre()

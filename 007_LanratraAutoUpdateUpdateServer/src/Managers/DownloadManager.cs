@@ -277,8 +277,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
             {
                 // Compares the file name of each listed path plus ".zip" with the remote name,
                 // ignoring case; "x/pkg" matches "pkg.zip".
-                var existsInUpdateInformation = _dataAccessManager.UpdateListInformationDAO.DataObject.UpdateList.Where(u => u.Bundle == _configuration.BundleInformation.Bundle).Select(u => _fileSystem.FileInfo.New(u.Path + ".zip").Name).ToList().Any(u => u.EndsWith(fileName, StringComparison.OrdinalIgnoreCase));
-                return existsInUpdateInformation;
+                return _dataAccessManager.UpdateListInformationDAO.DataObject.UpdateList.Where(u => u.Bundle == _configuration.BundleInformation.Bundle).Select(u => _fileSystem.FileInfo.New(u.Path + ".zip").Name).ToList().Any(u => u.EndsWith(fileName, StringComparison.OrdinalIgnoreCase));
             }
 
             return true;
@@ -290,8 +289,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
             {
                 // Matches against entries of each patch's Md5sum collection by suffix, ignoring
                 // case.
-                var existsInPatchInformationList = _dataAccessManager.PatchListInformationDAO.DataObject.PatchList.Where(p => p.Bundle == _configuration.BundleInformation.Bundle).SelectMany(p => p.Md5sum).Any(u => u.EndsWith(fileName, StringComparison.OrdinalIgnoreCase));
-                return existsInPatchInformationList;
+                return _dataAccessManager.PatchListInformationDAO.DataObject.PatchList.Where(p => p.Bundle == _configuration.BundleInformation.Bundle).SelectMany(p => p.Md5sum).Any(u => u.EndsWith(fileName, StringComparison.OrdinalIgnoreCase));
             }
 
             return true;

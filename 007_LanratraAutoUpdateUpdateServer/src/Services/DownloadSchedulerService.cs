@@ -140,7 +140,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
         {
             try
             {
-                ((IDisposable)_dataAccessManager.GroupListInformationDAO).Dispose();
+                _dataAccessManager.GroupListInformationDAO.Dispose();
                 _dataAccessManager.GroupListInformationDAO.Write();
                 _dataAccessManager.PatchListInformationDAO.Write();
                 _dataAccessManager.UpdateListInformationDAO.Write();

@@ -43,8 +43,7 @@ public UpdateClientService(IDataAccessManager dataAccessManager, IBundleManagerF
     this._fallbackBundleInformation = this._bundleManagerFactory.GetInstalledMainBundleInformation();
     // Prefer the VMSClient product of the installed main bundle; if none matches, take its first
     // product. The value stays null when there is no main bundle or it has no products.
-    ProductInformation productInformation = this._fallbackBundleInformation?.ProductInformationList?.FirstOrDefault<ProductInformation>((Func<ProductInformation, bool>) (p => p.Product == Lanratra.AutoUpdate.Base.Enums.Product.VMSClient)) ?? this._fallbackBundleInformation?.ProductInformationList?.FirstOrDefault<ProductInformation>();
-    this._fallbackProductInformation = productInformation;
+    this._fallbackProductInformation = this._fallbackBundleInformation?.ProductInformationList?.FirstOrDefault(p => p.Product == Lanratra.AutoUpdate.Base.Enums.Product.VMSClient) ?? this._fallbackBundleInformation?.ProductInformationList?.FirstOrDefault();
 }
 
 /// <summary>

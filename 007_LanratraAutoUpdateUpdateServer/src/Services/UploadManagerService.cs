@@ -77,14 +77,13 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
                 "Client " + _sessionHelper.GetClientInformationBySessionId()?.IPAdress + " is downloading update file " + updateFile.FullName + " for bundle " + bundleAsString + " and product " + productAsString + "...");
 
             var fs = new FileStream(updateFile.FullName, FileMode.Open, FileAccess.Read);
-            var reader = new StreamReader(fs);
 
             // The slot is taken once the file is open and stays reserved until the client calls
             // FinishedFile; this method never releases it.
             _sessionHelper.ReserveClientDownloadSlot();
 
             // The returned stream is the FileStream itself; WCF reads it as the response body.
-            return reader.BaseStream;
+            return fs;
         }
 
         public Stream DownloadPatchFile(string file, string bundleAsString)
@@ -109,12 +108,11 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services
             _log.Info("DownloadUpdateFile",
                 "Client " + _sessionHelper.GetClientInformationBySessionId()?.IPAdress + " is downloading patch file " + patchFile.Name + " for bundle " + bundleAsString + "...");
             var fs = new FileStream(patchFile.FullName, FileMode.Open, FileAccess.Read);
-            var reader = new StreamReader(fs);
 
             // Taken once the file is open; released only through FinishedFile.
             _sessionHelper.ReserveClientDownloadSlot();
 
-            return reader.BaseStream;
+            return fs;
         }
 
         /// <summary>
