@@ -192,7 +192,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.DAO
             GroupInformation group;
             lock (_groupsLock)
             {
-                group = GroupInformation(newClientInformation, ref delay);
+                group = RegisterClientAndGetGroup(newClientInformation, ref delay);
             }
 
             // Requested even on a null result, because a new client may have been added to the
@@ -206,7 +206,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.DAO
         /// Caller must hold _groupsLock. Example: a client at index 2 of the second group gives
         /// delay 2, since the counter resets after each group that does not contain it.
         /// </summary>
-        private GroupInformation GroupInformation(ClientInformation newClientInformation, ref int delay)
+        private GroupInformation RegisterClientAndGetGroup(ClientInformation newClientInformation, ref int delay)
         {
             GroupInformation group = null;
             try
