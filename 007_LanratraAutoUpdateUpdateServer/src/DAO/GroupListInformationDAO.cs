@@ -17,8 +17,8 @@ namespace Lanratra.AutoUpdate.UpdateServer.DAO
 
         public GroupListInformationDAO(IFileSystem fileSystem, string fileName) : base(new GroupSerializer(fileSystem, fileName))
         {
-            // Coalesces frequent changes into one file write; the two numbers are passed as given
-            // (5000 and 10000), presumably milliseconds.
+            // Coalesces frequent changes into one file write, 5 s after the last change and at most
+            // 10 s after the first.
             _delayedWriteGroupInformation = new DelayedExecutionWithTimer(() => Write(), 5000, 10000);
         }
 
