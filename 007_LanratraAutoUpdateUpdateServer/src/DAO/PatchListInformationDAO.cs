@@ -59,7 +59,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.DAO
                 && patchInformation.Md5sum.Any())
             {
                 // isDefaultGroup
-                if (!clientGroup.GroupName.Equals("default"))
+                if (!clientGroup.GroupName.Equals(GroupListInformationDAO.DEFAULT_GROUP_NAME))
                 {
                     // fill PatchInformation with values provided by groupInformation
                     patch = new PatchInformation

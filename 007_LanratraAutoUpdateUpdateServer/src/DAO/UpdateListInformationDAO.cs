@@ -147,7 +147,7 @@ namespace Lanratra.AutoUpdate.UpdateServer.DAO
             UpdateInformation update;
 
             // isDefaultGroup
-            if (!clientGroup.GroupName.Equals("default"))
+            if (!clientGroup.GroupName.Equals(GroupListInformationDAO.DEFAULT_GROUP_NAME))
             {
                 // fill UpdateInformation with values provided by groupInformation
                 update = new UpdateInformation()
