@@ -27,16 +27,16 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services.Behavior
             {
                 if (parameterType == typeof(List<long>))
                 {
-                    var cvrnrList = new List<long>();
+                    var longList = new List<long>();
                     // Items that do not parse are skipped, so "1,x,3" yields [1, 3] and an empty
                     // string yields an empty list.
                     foreach (var str in parameter.Split(','))
                     {
                         if (Int64.TryParse(str, out long id))
-                            cvrnrList.Add(id);
+                            longList.Add(id);
                     }
 
-                    return cvrnrList;
+                    return longList;
                 }
 
                 if (parameterType == typeof(List<int>))
@@ -72,10 +72,10 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services.Behavior
             if (parameterType == typeof(List<long>))
             {
                 var result = "";
-                if (parameter is List<long> cvrnrList)
+                if (parameter is List<long> longList)
                 {
                     // [1, 2, 3] becomes "1,2,3", which round-trips through ConvertStringToValue.
-                    result = string.Join(",", cvrnrList);
+                    result = string.Join(",", longList);
                 }
 
                 return result;
@@ -84,9 +84,9 @@ namespace Lanratra.AutoUpdate.UpdateServer.Services.Behavior
             if (parameterType == typeof(List<int>))
             {
                 var result = "";
-                if (parameter is List<int> cvrnrList)
+                if (parameter is List<int> intList)
                 {
-                    result = string.Join(",", cvrnrList);
+                    result = string.Join(",", intList);
                 }
 
                 return result;
