@@ -202,18 +202,18 @@ namespace Lanratra.AutoUpdate.UpdateServer.Managers
         {
             List<Tuple<string, long>> returnList = new List<Tuple<string, long>>();
 
-            foreach (var files in fileList)
+            foreach (var fileName in fileList)
             {
-                _log.Info("StartDownloadVersion", $"Getting file size for {files}...");
-                var fileSize = GetFileLength(_configuration.DownloadAddress.Combine(_configuration.RemoteDirectory, currentVersion, files));
+                _log.Info("StartDownloadVersion", $"Getting file size for {fileName}...");
+                var fileSize = GetFileLength(_configuration.DownloadAddress.Combine(_configuration.RemoteDirectory, currentVersion, fileName));
                 // 1048576 = 1 MiB; integer division, so a 900 KB file shows as 0 MB.
                 _log.Info("StartDownloadVersion", $"Got following file size: {fileSize / 1048576} MB ");
 
-                var file = _fileSystem.FileInfo.New(_fileSystem.Path .Combine(_configuration.DownloadDirectory, files));
+                var file = _fileSystem.FileInfo.New(_fileSystem.Path .Combine(_configuration.DownloadDirectory, fileName));
 
-                if (file.Exists == false || file.Length != fileSize || ExistsInUpdateInformation(files) == false ||
-                    ExistsInPatchInformationList(files) == false)
-                    returnList.Add(new Tuple<string, long>(files, fileSize));
+                if (file.Exists == false || file.Length != fileSize || ExistsInUpdateInformation(fileName) == false ||
+                    ExistsInPatchInformationList(fileName) == false)
+                    returnList.Add(new Tuple<string, long>(fileName, fileSize));
             }
 
             return returnList;
