@@ -35,14 +35,14 @@ namespace Lanratra.AutoUpdate.UpdateServer.Environment
 
             // The certificate is looked up next to the application base directory, not in the
             // configuration directory.
-            var assemblyDir = new FileInfo(Path.Combine(AppContext.BaseDirectory, CERTIFICATE_FILE));
-            if (assemblyDir.DirectoryName == null)
+            var certificateFileInfo = new FileInfo(Path.Combine(AppContext.BaseDirectory, CERTIFICATE_FILE));
+            if (certificateFileInfo.DirectoryName == null)
             {
                 throw new Exception("AppContext.BaseDirectory is null!");
             }
 
             // Hardcoded path to certificate.p12
-            CertificateFile = fileSystem.Path.Combine(assemblyDir.DirectoryName, CERTIFICATE_FILE);
+            CertificateFile = fileSystem.Path.Combine(certificateFileInfo.DirectoryName, CERTIFICATE_FILE);
             // A missing certificate stops construction, so the service cannot start without it.
             if (!fileSystem.File.Exists(CertificateFile))
             {
