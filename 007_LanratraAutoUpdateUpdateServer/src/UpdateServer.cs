@@ -28,7 +28,7 @@ namespace Lanratra.AutoUpdate.UpdateServer
 
 		private readonly List<IBaseServiceContract> _services = new List<IBaseServiceContract>();
 
-		private const long APACHE_FILE_SERVER_MESSAGE_SIZE = 2147483647;
+		private const long APACHE_FILE_SERVER_MESSAGE_SIZE = int.MaxValue;
 
 		private System.IO.Abstractions.IFileSystem _fileSystem;
 
