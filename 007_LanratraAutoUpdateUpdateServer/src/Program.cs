@@ -1,6 +1,6 @@
 using System;
 using System.ServiceProcess;
-using sys = System.Diagnostics;
+using System.Diagnostics;
 
 namespace Lanratra.AutoUpdate.UpdateServer
 {
@@ -8,7 +8,7 @@ namespace Lanratra.AutoUpdate.UpdateServer
 	{
 		public static void Main()
 		{
-			if (sys::Debugger.IsAttached)
+			if (Debugger.IsAttached)
 			{
 				var srv = new UpdateServer();
 				srv.Start(new System.Threading.CancellationToken()).GetAwaiter().GetResult();
